@@ -1,0 +1,1 @@
+-- The app catalog (CydeRex): the store or headquarters application database.

@@ -1,0 +1,1 @@
+-- The settings of a default install: SystemPropertySet rows of the app catalog.

@@ -1,0 +1,2 @@
+-- The store catalog: the tables of a store's own database. A store install's app database is its
+-- store database, so db/reset.sh loads this into the app catalog too.

@@ -1,0 +1,36 @@
+#!/usr/bin/env bash
+# Starts the stand-ins the Enterprise applications run against, all on 127.0.0.1: PostgreSQL
+# (data under .run/pg) with the databases of db/, and the SQL Server stand-in (stubs/SqlServer).
+# Stop them with stubs/stop.sh. Safe to run again: what already runs is left running.
+set -e
+ROOT="$(cd "$(dirname "$0")/.." && pwd)"
+RUN="$ROOT/.run"
+PGBIN="$(ls -d /usr/lib/postgresql/*/bin 2>/dev/null | sort -V | tail -1)"
+mkdir -p "$RUN/log"
+as_pg() { if [ "$(id -u)" = 0 ]; then runuser -u postgres -- "$@"; else "$@"; fi; }
+wait_port() { for i in $(seq 1 100); do (exec 3<>/dev/tcp/127.0.0.1/$1) 2>/dev/null && return 0; sleep 0.2; done; echo "port $1 did not open" >&2; return 1; }
+running() { [ -f "$RUN/$1.pid" ] && kill -0 "$(cat "$RUN/$1.pid")" 2>/dev/null; }
+start_bg() { name=$1; shift; nohup "$@" > "$RUN/log/$name.log" 2>&1 & echo $! > "$RUN/$name.pid"; }
+
+# PostgreSQL, loopback only
+if [ ! -f "$RUN/pg/PG_VERSION" ]; then
+  mkdir -p "$RUN/pg"; [ "$(id -u)" = 0 ] && chown postgres "$RUN/pg" "$RUN/log"
+  as_pg "$PGBIN/initdb" -D "$RUN/pg" -A trust -U postgres > "$RUN/log/initdb.log"
+fi
+if ! as_pg "$PGBIN/pg_ctl" -D "$RUN/pg" status > /dev/null 2>&1; then
+  [ "$(id -u)" = 0 ] && chown postgres "$RUN/log"
+  as_pg "$PGBIN/pg_ctl" -D "$RUN/pg" -w -l "$RUN/log/postgres.log" \
+    -o "-p 54320 -c listen_addresses=127.0.0.1 -k /tmp -c max_connections=300 -c fsync=off" start > /dev/null
+fi
+if ! psql -h 127.0.0.1 -p 54320 -U postgres -tAc "select 1 from pg_database where datname='enterprise'" | grep -q 1; then
+  psql -h 127.0.0.1 -p 54320 -U postgres -qc "create database enterprise"
+  "$ROOT/db/reset.sh"
+fi
+
+# SQL Server stand-in
+if ! running sqlserver; then
+  dotnet build "$ROOT/stubs/SqlServer/SqlServer.csproj" -c Release -o "$RUN/bin/SqlServer" -v q -nologo > "$RUN/log/build-sqlserver.log"
+  start_bg sqlserver dotnet "$RUN/bin/SqlServer/SqlServer.dll"
+fi
+wait_port 1433
+echo "stand-ins up"

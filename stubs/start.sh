@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Starts the stand-ins the Enterprise applications run against, all on 127.0.0.1: PostgreSQL
-# (data under .run/pg) with the databases of db/, and the SQL Server stand-in (stubs/SqlServer).
+# (data under .run/pg) with the databases of db/, the SQL Server stand-in (stubs/SqlServer) and
+# the stand-ins of the other servers and hosts (see README).
 # Stop them with stubs/stop.sh. Safe to run again: what already runs is left running.
 set -e
 ROOT="$(cd "$(dirname "$0")/.." && pwd)"
@@ -33,4 +34,9 @@ if ! running sqlserver; then
   start_bg sqlserver dotnet "$RUN/bin/SqlServer/SqlServer.dll"
 fi
 wait_port 1433
+
+# reclaim-flag web service, its changes in .run/reclaimflags.json
+[ -f "$RUN/reclaimflags.json" ] || echo "[]" > "$RUN/reclaimflags.json"
+running reclaimflags || start_bg reclaimflags python3 "$ROOT/stubs/ReclaimFlagServer/server.py" "$RUN/reclaimflags.json" 8014
+wait_port 8014
 echo "stand-ins up"

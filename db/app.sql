@@ -13,3 +13,18 @@ create table SupplierProduct (
     SMI char(1) not null default 'N',
     primary key (SupplierId, SupplierSku)
 );
+
+-- the stores of the chain; SoftwareVersion 'HQ' marks the headquarters row, ItemStatus '1' an
+-- offline store
+create table StoreConfig (
+    StoreId smallint primary key,
+    StoreName varchar(50) null,
+    SoftwareVersion varchar(10) null,
+    ItemStatus char(1) null,
+    ConnectString varchar(500) null,
+    IbmPosIpAddr varchar(50) null,
+    IbmPosFtpUid varchar(50) null,
+    IbmPosFtpPwd varchar(50) null,
+    IbmPosFtpTlogPath varchar(255) null,
+    IbmPosFtpTlogFilespec varchar(50) null
+);

@@ -31,7 +31,7 @@ fi
 # SQL Server stand-in
 if ! running sqlserver; then
   dotnet build "$ROOT/stubs/SqlServer/SqlServer.csproj" -c Release -o "$RUN/bin/SqlServer" -v q -nologo > "$RUN/log/build-sqlserver.log"
-  start_bg sqlserver dotnet "$RUN/bin/SqlServer/SqlServer.dll"
+  start_bg sqlserver dotnet "$RUN/bin/SqlServer/SqlServer.dll" "$RUN/bin/SqlServer/sqlserver.json" "$ROOT/db"
 fi
 wait_port 1433
 

@@ -1,4 +1,4 @@
-using WELVANIX.Data;
+using CTS.Data;
 using Dapper;
 using InvBatchProc;
 using NLog;

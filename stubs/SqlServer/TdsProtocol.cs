@@ -257,14 +257,14 @@ public sealed class ResultSet
 
     // Reads the rows of the reader's current result; Finish (after the reader is closed) chooses
     // the TDS types, looking up the declared type of table columns (bit and tinyint domains).
-    public static ResultSet Read(NpgsqlDataReader reader)
+    public static ResultSet Read(NpgsqlDataReader reader, Func<string, string> spell)
     {
         var set = new ResultSet();
         var schema = reader.GetColumnSchema();
         for (int i = 0; i < reader.FieldCount; i++)
         {
             var s = schema[i];
-            var c = new Column { Name = reader.GetName(i), Computed = s.TableOID == 0 };
+            var c = new Column { Name = spell(reader.GetName(i)), Computed = s.TableOID == 0 };
             string pgType = reader.GetDataTypeName(i);
             if (pgType.StartsWith("character") || pgType == "text" || pgType == "name") pgType = "text";
             if (pgType.StartsWith("numeric")) pgType = "numeric";

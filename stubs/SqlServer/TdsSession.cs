@@ -401,7 +401,7 @@ public sealed class TdsSession
                     do
                     {
                         if (reader.FieldCount > 0 && !st.DiscardResult)
-                            results.Add((ResultSet.Read(reader), 0));
+                            results.Add((ResultSet.Read(reader, name => st.Spellings.TryGetValue(name, out var s) ? s : Spellings.Spell(name)), 0));
                         else
                         {
                             while (reader.Read()) { }

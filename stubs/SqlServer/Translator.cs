@@ -14,6 +14,7 @@ public sealed class PgStatement
     public List<int> Params = new();
     public bool DiscardResult;
     public ushort Command = 0xE0;
+    public Dictionary<string, string> Spellings = new(StringComparer.OrdinalIgnoreCase);
 }
 
 public sealed class Translator
@@ -187,6 +188,8 @@ public sealed class Translator
         if (first.Is("begin") || first.Is("commit") || first.Is("rollback"))
             throw new TdsException(50000, "transactions in T-SQL text are not supported by the stand-in; use SqlTransaction");
 
+        var spellings = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        foreach (var x in t) if (x.IsWord && !spellings.ContainsKey(x.Text)) spellings[x.Text] = x.Text;
         t = Names(RemoveHints(t));
         if (first.Is("alter") && t.Count > 2 && t[1].Is("table") && t.Skip(2).Any(x => x.Is("check") || x.Is("nocheck")) && t.Any(x => x.Is("constraint")) && !t.Any(x => x.Is("add")))
             return null;
@@ -194,6 +197,7 @@ public sealed class Translator
 
         var st = new PgStatement
         {
+            Spellings = spellings,
             Command = first.Is("select") || first.Is("with") ? (ushort)0xC1 : first.Is("insert") ? (ushort)0xC3
                 : first.Is("delete") ? (ushort)0xC4 : first.Is("update") ? (ushort)0xC5 : (ushort)0xE0,
         };

@@ -1,0 +1,9 @@
+namespace CydeRex.Shared.Dal
+{
+    /// <summary>The fields of StoreConfigEntity, in the order of its Fields.</summary>
+    public enum StoreConfigFieldIndex
+    {
+        StoreId, StoreName, SoftwareVersion, ItemStatus, ConnectString,
+        IbmPosIpAddr, IbmPosFtpUid, IbmPosFtpPwd, IbmPosFtpTlogPath, IbmPosFtpTlogFilespec,
+    }
+}

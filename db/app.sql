@@ -28,3 +28,248 @@ create table StoreConfig (
     IbmPosFtpTlogPath varchar(255) null,
     IbmPosFtpTlogFilespec varchar(50) null
 );
+
+-- product data. Department is the subdepartment level, MajorDepartment the department level.
+create table MajorDepartment (
+    MajorDepartmentId smallint primary key,
+    MajorDepartmentName varchar(50) not null,
+    MajorGrouping varchar(20) not null default ''
+);
+
+create table Department (
+    DepartmentId smallint primary key,
+    DepartmentName varchar(50) not null,
+    MajorDepartmentId smallint not null references MajorDepartment,
+    DepartmentKeyUpcCode char(13) null
+);
+
+create table Brand (
+    BrandId int primary key,
+    BrandName varchar(50) not null
+);
+
+create table ProductStatus (
+    ProductStatus char(1) primary key,
+    ProductStatusDescription varchar(30) not null
+);
+
+create table ProductType (
+    ProductType char(1) primary key,
+    ProductTypeDescription varchar(30) not null,
+    IncludeInSales tsql.bit not null default 1
+);
+
+-- the category tree, five levels; a product's SectionId is a level-5 node
+create table CategoryClass (
+    CategoryClassId int primary key,
+    ParentId int null references CategoryClass,
+    Description varchar(50) not null
+);
+
+create view categoryclass_view as
+select c5.CategoryClassId as cc5_id, c1.Description as cc1_desc, c2.Description as cc2_desc,
+       c3.Description as cc3_desc, c4.Description as cc4_desc, c5.Description as cc5_desc
+from CategoryClass c5
+join CategoryClass c4 on c4.CategoryClassId = c5.ParentId
+join CategoryClass c3 on c3.CategoryClassId = c4.ParentId
+join CategoryClass c2 on c2.CategoryClassId = c3.ParentId
+join CategoryClass c1 on c1.CategoryClassId = c2.ParentId;
+
+create table Product (
+    Upc char(13) primary key,
+    BrandId int null references Brand,
+    BrandItemDescription varchar(60) null,
+    ProductSize numeric(9,3) null,
+    ProductUom varchar(10) null,
+    DepartmentId smallint null references Department,
+    ProductStatus char(1) not null default '1',
+    ProductType char(1) not null default '0',
+    SectionId int null
+);
+
+-- prices of a product at a store: PriceType 'N' normal, 'C' the current register price
+create table ProductPrice (
+    Upc char(13) not null,
+    StoreId smallint not null,
+    PriceType char(1) not null,
+    PriceMethod char(1) not null default 'A',
+    DealQty smallint not null default 1,
+    Price numeric(9,2) not null,
+    DealPrice numeric(9,2) null,
+    MultiPriceGroup tsql.tinyint null,
+    primary key (Upc, StoreId, PriceType)
+);
+
+create table ProductStore (
+    Upc char(13) not null,
+    StoreId smallint not null,
+    PosValid tsql.bit not null default 1,
+    TaxA tsql.bit not null default 0,
+    TaxF tsql.bit not null default 0,
+    FoodStamp tsql.bit not null default 0,
+    Wic tsql.bit not null default 0,
+    WicCvv tsql.bit not null default 0,
+    CouponUpc char(13) null,
+    primary key (Upc, StoreId)
+);
+
+-- the item record of the store's IBM 4680/4690 POS controller
+create table Register4680 (
+    Upc char(13) not null,
+    StoreId smallint not null,
+    WeightPriceRequired tsql.bit not null default 0,
+    Discountable tsql.bit not null default 1,
+    LinkCode int null,
+    UserData1 smallint null,
+    UserData2 smallint null,
+    primary key (Upc, StoreId)
+);
+
+create table Supplier (
+    SupplierId int primary key,
+    SupplierName varchar(50) not null,
+    SupplierAddress1 varchar(50) null,
+    SupplierAddress2 varchar(50) null,
+    SupplierCity varchar(30) null,
+    SupplierState char(2) null,
+    SupplierZip varchar(10) null,
+    SupplierPhone varchar(20) null,
+    SupplierFax varchar(20) null,
+    SupplierModem varchar(20) null,
+    SupplierContact varchar(50) null,
+    OrderSendProgram varchar(50) null,
+    SupplierPhone2 varchar(20) null,
+    SupplierPhone3 varchar(20) null,
+    IsActive tsql.bit not null default 1,
+    IsHighRisk tsql.bit not null default 0,
+    IsTotalsOnly tsql.bit not null default 0,
+    IsAutoReconcile tsql.bit not null default 0,
+    IsApExport tsql.bit not null default 0,
+    IsDsd tsql.bit not null default 0,
+    Notes varchar(255) null,
+    TotalsOnlyMarkupAmount numeric(9,4) null,
+    IsAuthorizedForReceiving tsql.bit not null default 1,
+    IsAuthorizedForOrdering tsql.bit not null default 1,
+    InvoiceToleranceValue numeric(9,2) null,
+    InvoiceTolerancePercent numeric(5,2) null,
+    InvoiceToleranceType char(1) null,
+    DunsId varchar(20) null,
+    SupplierShortName varchar(20) null,
+    AllowAdjustCostDuringReceiving tsql.bit not null default 0,
+    AllowAdjustCostDuringReconciliation tsql.bit not null default 0
+);
+
+alter table SupplierProduct add column PackSize smallint not null default 1,
+    add column CaseCost numeric(11,4) null;
+
+-- alternate codes of a product
+create table ProductXref (
+    Upc char(13) not null,
+    XrefUpc char(13) not null,
+    primary key (Upc, XrefUpc)
+);
+
+create table ProductBatchType (
+    ProductBatchTypeId smallint primary key,
+    GroupName varchar(20) not null,
+    TypeName varchar(30) not null
+);
+
+-- price batches (promotions, price changes) and the stores they run at
+create table ProductBatchHeader (
+    BatchId int primary key,
+    StoreId smallint null,
+    ProductBatchTypeId smallint null references ProductBatchType,
+    StartDate timestamp(3) null,
+    EndDate timestamp(3) null,
+    Description varchar(60) null,
+    Sent tsql.bit not null default 0,
+    DateSent timestamp(3) null,
+    ShowInProcessItemUpdates tsql.bit not null default 1,
+    IsReadOnly tsql.bit not null default 0,
+    DateSentToRCP timestamp(3) null,
+    ReleasedTime timestamp(3) null,
+    CreateTime timestamp(3) not null default tsql.getdate(),
+    LastChangeTime timestamp(3) null,
+    AutoApplyOnTime timestamp(3) null,
+    AutoApplyOnSentTime timestamp(3) null,
+    AutoApplyOffTime timestamp(3) null,
+    AutoApplyOffSentTime timestamp(3) null
+);
+
+create table ProductBatchDetail (
+    BatchId int not null references ProductBatchHeader,
+    Upc char(13) not null,
+    BatchPriceMethod char(1) not null default 'A',
+    BatchDealQty smallint not null default 1,
+    BatchSpecialPrice numeric(9,2) not null,
+    BatchMultiPriceGroup int null,
+    CouponUPC char(13) null,
+    primary key (BatchId, Upc)
+);
+
+create table ProductBatchStore (
+    BatchId int not null references ProductBatchHeader,
+    StoreId smallint not null,
+    primary key (BatchId, StoreId)
+);
+
+-- supplier allowances (deals): a cost reduction per unit over a date range
+create table AllowanceBatchHeader (
+    AllowanceBatchId int primary key,
+    SupplierId int not null,
+    StartDate timestamp(3) not null,
+    EndDate timestamp(3) not null,
+    Description varchar(60) null
+);
+
+create table AllowanceBatchDetail (
+    AllowanceBatchId int not null references AllowanceBatchHeader,
+    Upc char(13) not null,
+    AllowanceAmount numeric(9,4) not null,
+    primary key (AllowanceBatchId, Upc)
+);
+
+create table BatchDescriptionMaster (
+    BatchDescriptionId int primary key,
+    Description varchar(60) not null
+);
+
+create table CostAdjustmentTypeMaster (
+    CostAdjustmentTypeId smallint primary key,
+    Description varchar(50) not null
+);
+
+create table DefaultMarkup (
+    DepartmentId smallint primary key,
+    MarkupPercent numeric(7,4) not null
+);
+
+create table MultistoreSupplier (
+    SupplierId int not null,
+    StoreId smallint not null,
+    primary key (SupplierId, StoreId)
+);
+
+create table ProductCostAdjustment (
+    Upc char(13) not null,
+    StoreId smallint not null,
+    CostAdjustmentTypeId smallint not null,
+    Amount numeric(11,4) not null,
+    StartDate timestamp(3) null,
+    EndDate timestamp(3) null
+);
+
+create table ProductMarkup (
+    Upc char(13) not null,
+    StoreId smallint not null,
+    MarkupPercent numeric(7,4) not null,
+    primary key (Upc, StoreId)
+);
+
+create table ProductSign (
+    Upc char(13) not null,
+    StoreId smallint not null,
+    SignType varchar(10) not null,
+    SignText varchar(100) null
+);

@@ -78,3 +78,168 @@ create function InventoryBatch_SetPriceAndCost(BatchId int, StoreId smallint) re
       and p.upc = bi.Upc
       and sd.store_id = bi.StoreId
 $$;
+
+-- ---------------------------------------------------------------------------------------------
+-- the nightly product load (DwLoad): raw copies of the app tables, loaded by bcp, then the
+-- dimensions built from them by the DwLoad_Product_* procedures
+
+create table dw_param (
+    param_name varchar(50) primary key,
+    param_value varchar(255) not null
+);
+insert into dw_param values ('load_path', '/var/tmp/CydeRex/dwload');
+
+-- each raw table has its source's columns in the source's order (bcp -c maps them by position)
+do $$
+declare t text;
+begin
+    foreach t in array array['AllowanceBatchDetail', 'AllowanceBatchHeader', 'BatchDescriptionMaster', 'Brand',
+        'CategoryClass', 'CostAdjustmentTypeMaster', 'DefaultMarkup', 'Department', 'MultistoreSupplier', 'Product',
+        'ProductBatchDetail', 'ProductBatchStore', 'ProductBatchType', 'ProductCostAdjustment', 'ProductMarkup',
+        'ProductSign', 'ProductStatus', 'ProductXref', 'Supplier', 'SupplierProduct', 'ProductStore',
+        'Register4680', 'MajorDepartment', 'ProductType']
+    loop
+        execute format('create table %I (like cyderex.%I)', 'raw_' || lower(t), lower(t));
+    end loop;
+end $$;
+create table raw_ProductPriceNormal (like cyderex.ProductPrice);
+create table raw_ProductPriceCurrent (like cyderex.ProductPrice);
+create table raw_ProductBatchHeader as select BatchId, StoreId, ProductBatchTypeId, StartDate, EndDate, Description, Sent,
+    DateSent, ShowInProcessItemUpdates, IsReadOnly, DateSentToRCP, ReleasedTime, CreateTime, LastChangeTime,
+    AutoApplyOnTime, AutoApplyOnSentTime, AutoApplyOffTime, AutoApplyOffSentTime from cyderex.ProductBatchHeader with no data;
+
+-- status codes: when a job last finished, e.g. 'dwload.product'
+create table status_code (
+    status_code varchar(50) primary key,
+    status_date timestamp(3) not null
+);
+
+create function StatusCode_InsertUpdate(statusCode varchar, statusDate timestamp) returns void language sql as $$
+    insert into status_code (status_code, status_date) values (statusCode, statusDate)
+    on conflict (status_code) do update set status_date = excluded.status_date
+$$;
+
+-- the code's time when it is from today, else NULL
+create function StatusCodeCheckDate(statusCode varchar) returns timestamp language sql as $$
+    select (select status_date from status_code where status_code = statusCode and status_date::date = current_date)
+$$;
+
+create table department_dim (
+    department_key smallint primary key,
+    department_name varchar(50) not null,
+    major_grouping varchar(20) not null default ''
+);
+
+create table subdepartment_dim (
+    subdepartment_key smallint primary key,
+    subdepartment_name varchar(50) not null,
+    department_key smallint not null,
+    department_key_upc_code char(13) null
+);
+
+-- 1 regular: the product sells at its normal price; 2 promoted: its current price is lower
+create table pricing_bucket_dim (
+    pricing_bucket_key smallint primary key,
+    pricing_bucket_name varchar(30) not null
+);
+
+create table supplier_dim (
+    supplier_key int primary key,
+    supplier_name varchar(50) not null,
+    is_active tsql.bit not null
+);
+
+alter table product_dim add column brand_name varchar(50) null,
+    add column product_type char(1) null,
+    add column product_status char(1) null;
+
+create table supplier_product_dim (
+    supplier_key int not null references supplier_dim,
+    product_key int not null references product_dim,
+    supplier_sku varchar(20) not null,
+    pack_size smallint not null,
+    case_cost numeric(11,4) null,
+    primary key (supplier_key, supplier_sku)
+);
+
+alter table product_store_dim add column pricing_bucket_key smallint null;
+
+-- the raw data a load needs: products and their departments
+create function DwLoad_Product_004_ValidateRawTables() returns void language plpgsql as $$
+begin
+    if not exists (select 1 from raw_product) then raise exception 'raw_Product is empty'; end if;
+    if not exists (select 1 from raw_department) or not exists (select 1 from raw_majordepartment) then
+        raise exception 'raw_Department or raw_MajorDepartment is empty';
+    end if;
+    if exists (select 1 from raw_product group by upc having count(*) > 1) then raise exception 'raw_Product has duplicate UPCs'; end if;
+end $$;
+
+create function DwLoad_Product_005_HandleDepartmentDimensions() returns void language sql as $$
+    insert into department_dim (department_key, department_name, major_grouping)
+    select MajorDepartmentId, MajorDepartmentName, MajorGrouping from raw_majordepartment
+    on conflict (department_key) do update set department_name = excluded.department_name, major_grouping = excluded.major_grouping;
+    insert into subdepartment_dim (subdepartment_key, subdepartment_name, department_key, department_key_upc_code)
+    select DepartmentId, DepartmentName, MajorDepartmentId, DepartmentKeyUpcCode from raw_department
+    on conflict (subdepartment_key) do update set subdepartment_name = excluded.subdepartment_name,
+        department_key = excluded.department_key, department_key_upc_code = excluded.department_key_upc_code;
+$$;
+
+create function DwLoad_Product_006_HandlePricingBucketDimension() returns void language sql as $$
+    insert into pricing_bucket_dim values (1, 'Regular'), (2, 'Promoted') on conflict do nothing;
+$$;
+
+create function DwLoad_Product_007_HandleSupplierDimension() returns void language sql as $$
+    insert into supplier_dim (supplier_key, supplier_name, is_active)
+    select SupplierId, SupplierName, IsActive from raw_supplier
+    on conflict (supplier_key) do update set supplier_name = excluded.supplier_name, is_active = excluded.is_active;
+$$;
+
+create function DwLoad_Product_008_HandleProductDimension() returns void language sql as $$
+    insert into product_dim (upc, brand_name, brand_item_description, subdepartment_key, product_type, product_status)
+    select p.Upc, b.BrandName, p.BrandItemDescription, p.DepartmentId, p.ProductType, p.ProductStatus
+    from raw_product p left join raw_brand b on b.BrandId = p.BrandId
+    on conflict (upc) do update set brand_name = excluded.brand_name, brand_item_description = excluded.brand_item_description,
+        subdepartment_key = excluded.subdepartment_key, product_type = excluded.product_type, product_status = excluded.product_status;
+$$;
+
+create function DwLoad_Product_009_HandleSupplierProductDimension() returns void language sql as $$
+    delete from supplier_product_dim;
+    insert into supplier_product_dim (supplier_key, product_key, supplier_sku, pack_size, case_cost)
+    select sp.SupplierId, pd.product_key, sp.SupplierSku, sp.PackSize, sp.CaseCost
+    from raw_supplierproduct sp
+    join product_dim pd on pd.upc = sp.Upc
+    join supplier_dim sd on sd.supplier_key = sp.SupplierId;
+$$;
+
+-- regular price: the normal price per unit; promoted price: the current register price per unit;
+-- base cost: the lowest case cost per unit of its suppliers; promoted cost: base cost less the
+-- allowances running today
+create function DwLoad_Product_010_HandleProductStoreDimension() returns void language sql as $$
+    delete from product_store_dim;
+    insert into product_store_dim (product_key, store_key, regular_retail_unit_price, promoted_retail_unit_price,
+        base_unit_cost, promoted_unit_cost, pricing_bucket_key)
+    select pd.product_key, sd.store_key, n.unit_price, coalesce(c.unit_price, n.unit_price), cost.unit_cost,
+        cost.unit_cost - coalesce(allowance.amount, 0),
+        case when c.unit_price < n.unit_price then 2 else 1 end
+    from raw_productstore ps
+    join product_dim pd on pd.upc = ps.Upc
+    join store_dim sd on sd.store_id = ps.StoreId
+    left join lateral (select round(p.Price / greatest(p.DealQty, 1), 2) as unit_price from raw_productpricenormal p
+        where p.Upc = ps.Upc and p.StoreId = ps.StoreId) n on true
+    left join lateral (select round(p.Price / greatest(p.DealQty, 1), 2) as unit_price from raw_productpricecurrent p
+        where p.Upc = ps.Upc and p.StoreId = ps.StoreId and p.PriceType = 'C') c on true
+    left join lateral (select min(round(sp.CaseCost / greatest(sp.PackSize, 1), 4)) as unit_cost from raw_supplierproduct sp
+        where sp.Upc = ps.Upc) cost on true
+    left join lateral (select sum(d.AllowanceAmount) as amount from raw_allowancebatchdetail d
+        join raw_allowancebatchheader h on h.AllowanceBatchId = d.AllowanceBatchId
+        where d.Upc = ps.Upc and current_date between h.StartDate::date and h.EndDate::date) allowance on true;
+$$;
+
+create table date_dim (
+    date_key int primary key,
+    calendar_date timestamp(3) not null unique
+);
+insert into date_dim select to_char(d, 'YYYYMMDD')::int, d from generate_series('1995-01-01'::timestamp, '2040-12-31', '1 day') d;
+
+-- the install's own store
+insert into store_dim (store_key, store_id, store_name) values (1, 1, 'Store 1');

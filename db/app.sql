@@ -273,3 +273,28 @@ create table ProductSign (
     SignType varchar(10) not null,
     SignText varchar(100) null
 );
+
+-- ExportRosie (006): a store's items and current prices, exported by bcp
+create function Rosie_Item(StoreId int) returns table (Upc char(13), BrandName varchar, Description varchar, ProductSize numeric,
+    ProductUom varchar, DepartmentId smallint, DepartmentName varchar, MajorDepartmentId smallint, PosValid smallint)
+language sql as $$
+    select p.Upc, b.BrandName, p.BrandItemDescription, p.ProductSize, p.ProductUom, p.DepartmentId, d.DepartmentName,
+        d.MajorDepartmentId, ps.PosValid
+    from Product p
+    join ProductStore ps on ps.Upc = p.Upc and ps.StoreId = Rosie_Item.StoreId
+    left join Brand b on b.BrandId = p.BrandId
+    left join Department d on d.DepartmentId = p.DepartmentId
+    order by p.Upc
+$$;
+
+-- the price at the register: the current ('C') price, else the normal one
+create function Rosie_Price(StoreId int) returns table (Upc char(13), PriceMethod char(1), DealQty smallint, Price numeric,
+    DealPrice numeric, NormalPrice numeric)
+language sql as $$
+    select n.Upc, coalesce(c.PriceMethod, n.PriceMethod), coalesce(c.DealQty, n.DealQty), coalesce(c.Price, n.Price),
+        coalesce(c.DealPrice, n.DealPrice), n.Price
+    from ProductPrice n
+    left join ProductPrice c on c.Upc = n.Upc and c.StoreId = n.StoreId and c.PriceType = 'C'
+    where n.StoreId = Rosie_Price.StoreId and n.PriceType = 'N'
+    order by n.Upc
+$$;

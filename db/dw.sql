@@ -26,6 +26,61 @@ create table product_store_dim (
     primary key (product_key, store_key)
 );
 
+create table date_dim (
+    date_key int primary key,
+    calendar_date timestamp(3) not null unique
+);
+insert into date_dim select to_char(d, 'YYYYMMDD')::int, d from generate_series('1995-01-01'::timestamp, '2040-12-31', '1 day') d;
+
+-- sales by day, product and store: one table a year behind the view daily_sales_fact (DwTlogProc
+-- creates the table of a new year and puts it into the view); inserts into the view go to the
+-- year's table.
+create function make_daily_sales_fact(year int) returns void language plpgsql as $$
+begin
+    execute format('create table daily_sales_fact_%s (
+        trans_date_key int not null references date_dim (date_key),
+        product_key int not null references product_dim (product_key),
+        store_key smallint not null references store_dim (store_key),
+        tlog_file_key int not null,
+        sales_quantity numeric(9,2) not null,
+        sales_dollar_amount numeric(9,2) not null,
+        cost_dollar_amount numeric(9,2) not null,
+        assumed_cost_flag tsql.tinyint not null,
+        pricing_bucket_key smallint null,
+        regular_retail_unit_price numeric(10,4) null,
+        base_unit_cost numeric(10,4) null,
+        promoted_unit_cost numeric(10,4) null,
+        markdown_dollar_amount numeric(9,2) null,
+        primary key (trans_date_key, product_key, store_key, tlog_file_key),
+        check (trans_date_key between %s0101 and %s1231))', year, year, year);
+end $$;
+do $$ begin
+    perform make_daily_sales_fact(y) from generate_series(1995, extract(year from current_date)::int) y;
+    execute 'create view daily_sales_fact as ' || (select string_agg(format('select * from daily_sales_fact_%s', y), ' union all ' order by y)
+        from generate_series(1995, extract(year from current_date)::int) y);
+end $$;
+drop function make_daily_sales_fact(int);
+
+create function daily_sales_fact_insert() returns trigger language plpgsql as $$
+begin
+    execute format('insert into daily_sales_fact_%s select ($1).*', new.trans_date_key / 10000) using new;
+    return new;
+end $$;
+create trigger daily_sales_fact_insert instead of insert on daily_sales_fact for each row execute function daily_sales_fact_insert();
+
+-- ExportRosie (006): a store's movement of the last seven days, by product and day, exported by bcp
+create function Rosie_Mvmt(StoreId int) returns table (Upc char(13), SalesDate date, SalesQuantity numeric, SalesDollarAmount numeric)
+language sql as $$
+    select p.upc, d.calendar_date::date, sum(f.sales_quantity), sum(f.sales_dollar_amount)
+    from daily_sales_fact f
+    join product_dim p on p.product_key = f.product_key
+    join date_dim d on d.date_key = f.trans_date_key
+    join store_dim s on s.store_key = f.store_key
+    where s.store_id = Rosie_Mvmt.StoreId and d.calendar_date >= current_date - 7
+    group by p.upc, d.calendar_date
+    order by p.upc, d.calendar_date
+$$;
+
 -- inventory batches polled from the stores (InvBatchProc), columns as at the store
 create table Batch (
     BatchId int not null,
@@ -234,12 +289,6 @@ create function DwLoad_Product_010_HandleProductStoreDimension() returns void la
         join raw_allowancebatchheader h on h.AllowanceBatchId = d.AllowanceBatchId
         where d.Upc = ps.Upc and current_date between h.StartDate::date and h.EndDate::date) allowance on true;
 $$;
-
-create table date_dim (
-    date_key int primary key,
-    calendar_date timestamp(3) not null unique
-);
-insert into date_dim select to_char(d, 'YYYYMMDD')::int, d from generate_series('1995-01-01'::timestamp, '2040-12-31', '1 day') d;
 
 -- the install's own store
 insert into store_dim (store_key, store_id, store_name) values (1, 1, 'Store 1');

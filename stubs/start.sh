@@ -39,4 +39,11 @@ wait_port 1433
 [ -f "$RUN/reclaimflags.json" ] || echo "[]" > "$RUN/reclaimflags.json"
 running reclaimflags || start_bg reclaimflags python3 "$ROOT/stubs/ReclaimFlagServer/server.py" "$RUN/reclaimflags.json" 8014
 wait_port 8014
+# S3: npm s3rver (stubs/S3) on 127.0.0.1:4568 (ExportRosie's bucket "rosie"), data under .run/s3
+if ! running s3; then
+  [ -x "$RUN/npm/node_modules/.bin/s3rver" ] || npm install --prefix "$RUN/npm" --no-audit --no-fund s3rver@3.7.1 > "$RUN/log/npm.log" 2>&1
+  mkdir -p "$RUN/s3"
+  NODE_PATH="$RUN/npm/node_modules" start_bg s3 node "$ROOT/stubs/S3/server.js" "$RUN/s3" 4568 rosie
+fi
+wait_port 4568
 echo "stand-ins up"

@@ -122,7 +122,7 @@ namespace CydeRex
 
          // One stamp is shared by all the stores, so every file from this run carries the same
          // prefix.
-         var stamp = String.Format("{0:yyyyMMddhhmmss}", DateTime.Now);
+         var stamp = String.Format("{0:yyyyMMddHHmmss}", DateTime.Now);
          var i = 0;
          foreach (var sc in storeConfigs)
          {

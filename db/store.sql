@@ -35,3 +35,20 @@ create table BatchItem (
     Deposit numeric(9,2) null,
     foreign key (BatchId, StoreId) references Batch (BatchId, StoreId)
 );
+
+-- today's sales so far at the store (StoreTlogProc): record_type T store, G major grouping,
+-- D department, S subdepartment, I item
+create table realtime_sales_summary (
+    store_key int not null,
+    record_type char(1) not null,
+    record_key varchar(20) not null,
+    trans_date timestamp(3) null,
+    trans_time timestamp(3) null,
+    record_description varchar(50) null,
+    parent_record_key varchar(20) null,
+    sort_key int null,
+    sales_dollar_amount numeric(11,2) null,
+    customer_count numeric(9,0) null,
+    item_count numeric(11,3) null,
+    session_date timestamp(3) null
+);

@@ -37,7 +37,7 @@ wait_port 1433
 
 # reclaim-flag web service, its changes in .run/reclaimflags.json
 [ -f "$RUN/reclaimflags.json" ] || echo "[]" > "$RUN/reclaimflags.json"
-running reclaimflags || start_bg reclaimflags python3 "$ROOT/stubs/ReclaimFlagServer/server.py" "$RUN/reclaimflags.json" 8014
+running reclaimflags || start_bg reclaimflags /usr/bin/python3 "$ROOT/stubs/ReclaimFlagServer/server.py" "$RUN/reclaimflags.json" 8014
 wait_port 8014
 # S3: npm s3rver (stubs/S3) on 127.0.0.1:4568 (ExportRosie's bucket "rosie"), data under .run/s3
 if ! running s3; then
@@ -46,4 +46,7 @@ if ! running s3; then
   NODE_PATH="$RUN/npm/node_modules" start_bg s3 node "$ROOT/stubs/S3/server.js" "$RUN/s3" 4568 rosie
 fi
 wait_port 4568
+# FTP (stubs/Ftp): the store controllers and upload hosts, folders under .run/ftp
+running ftp || start_bg ftp /usr/bin/python3 "$ROOT/stubs/Ftp/server.py" "$RUN/ftp" 21
+wait_port 21
 echo "stand-ins up"

@@ -15,7 +15,7 @@ namespace Enterprise.Tests
         public InvBatchProcTests()
         {
             Env.ResetDb("Store0004");
-            Env.Psql("CydeRexDw", @"insert into store_dim (store_key, store_id) values (1, 1), (4, 4);
+            Env.Psql("CydeRexDw", @"insert into store_dim (store_key, store_id) values (4, 4);
                 insert into product_dim (product_key, upc) values (10, '0000000001111'), (11, '0000000002222');
                 insert into product_store_dim values (10, 1, 2.49, 1.99, 1.1000, 0.9000), (10, 4, 2.59, 2.09, 1.2000, 1.0000);");
         }

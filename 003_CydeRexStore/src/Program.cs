@@ -12,13 +12,11 @@ using CTS;
 using CTS.Common;
 
 using CydeRex.Common;
-using CydeRex.Pos.Logging;
 using CydeRex.Pos.Ibm4690;
-using CydeRex.Pos.IBM.RCO;
+using CydeRex.Pos.Ibm.Rco;
 
 using NLog;
 using CTS.Data;
-using CTS.Utility.ErrorHandling;
 using CydeRex.Data.AppDb;
 
 namespace CydeRex.Store

@@ -4,8 +4,8 @@ using System.Collections.Generic;
 namespace CydeRex
 {
     /// <summary>
-    /// Switches of a command line: "-name value" or "/name value" gives Params["name"] = "value",
-    /// a switch with no value (e.g. "-?") gives "".
+    /// Switches of a command line: "-name value" gives Params["name"] = "value", a switch with no
+    /// value (e.g. "-?") gives "".
     /// </summary>
     public class CommandLineParser
     {
@@ -22,7 +22,7 @@ namespace CydeRex
 
         static bool IsSwitch(string arg)
         {
-            return arg.Length > 1 && (arg[0] == '-' || arg[0] == '/');
+            return arg.Length > 1 && arg[0] == '-';
         }
 
         public Dictionary<string, string> Params { get; private set; }

@@ -7,5 +7,17 @@ namespace CTS.Common
         {
             return sku.Trim().PadLeft(6, '0');
         }
+
+        /// <summary>A UPC in its stored form: thirteen digits, zero-padded.</summary>
+        public static string ExpandUpc(string upc)
+        {
+            return upc.Trim().PadLeft(13, '0');
+        }
+
+        /// <summary>The last length characters of s (all of it when shorter).</summary>
+        public static string Right(string s, int length)
+        {
+            return s.Length <= length ? s : s.Substring(s.Length - length);
+        }
     }
 }

@@ -9,5 +9,9 @@ namespace CydeRex.Settings
     public static class Shared
     {
         public static short StoreNumber { get; set; }
+        /// <summary>The folder of the closed transaction logs the warehouse loads.</summary>
+        public static string Dw_TlogPath { get; set; } = "";
+        /// <summary>The product that sales without items are booked to.</summary>
+        public static string Dw_IbmTlogStandaloneTransactionUpc { get; set; } = "";
     }
 }

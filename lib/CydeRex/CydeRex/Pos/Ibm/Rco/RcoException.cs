@@ -1,0 +1,15 @@
+using System;
+
+namespace CydeRex.Pos.Ibm.Rco
+{
+    /// <summary>The store controller could not be reached, or refused a file operation.</summary>
+    public class RcoException : Exception
+    {
+        public RcoException(string message, int code) : base(message)
+        {
+            Code = code;
+        }
+
+        public int Code { get; private set; }
+    }
+}

@@ -1,0 +1,12 @@
+using WELVANIX.Framework;
+
+namespace CydeRex.Settings
+{
+    /// <summary>Settings of a store install, loaded from the app database at start-up.</summary>
+    [PropertySet(Scope = PropertySetScope.System, StorageType = PropertySetStorageType.Serialize)]
+    public static class Store
+    {
+        /// <summary>The controller folder of the transaction logs, e.g. /ADX_IDT1.</summary>
+        public static string Pos_Ibm_ControllerTlogPath { get; set; } = "";
+    }
+}

@@ -68,7 +68,7 @@ namespace Enterprise.Tests
         [Fact]
         public void ChainStoreInstallRefuses()
         {
-            Env.Psql("CydeRex", "update system_property_set set prop_set_value = '<CydeRex.Settings.Licensing><StoreType>ChainStore</StoreType></CydeRex.Settings.Licensing>' where prop_set_name = 'CydeRex.Settings.Licensing'");
+            Env.SetSetting("Licensing", "StoreType", "ChainStore");
             string output;
             Env.RunProgram(Program, "", _programData, out output);
             Assert.Contains("Not allowed", output);

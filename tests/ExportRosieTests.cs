@@ -50,7 +50,7 @@ namespace Enterprise.Tests
         [Fact]
         public void LaneInstallRefuses()
         {
-            Env.Psql("CydeRex", "update system_property_set set prop_set_value = '<CydeRex.Settings.Licensing><StoreType>Lane</StoreType></CydeRex.Settings.Licensing>' where prop_set_name = 'CydeRex.Settings.Licensing'");
+            Env.SetSetting("Licensing", "StoreType", "Lane");
             string output;
             Assert.Equal(-1, (int)(sbyte)Env.RunProgram(Program, "", _programData, out output));
             Assert.False(Directory.Exists(Root));

@@ -69,8 +69,8 @@ namespace Enterprise.Tests
         [Fact]
         public void ChainCopiesEveryOnlineStoreAndGoesOnPastOneThatFails()
         {
-            Env.Psql("CydeRex", @"update system_property_set set prop_set_value = '<CydeRex.Settings.Licensing><StoreType>ChainServer</StoreType></CydeRex.Settings.Licensing>' where prop_set_name = 'CydeRex.Settings.Licensing';
-                delete from StoreConfig;
+            Env.SetSetting("Licensing", "StoreType", "ChainServer");
+            Env.Psql("CydeRex", @"delete from StoreConfig;
                 insert into StoreConfig (StoreId, SoftwareVersion, ItemStatus, ConnectString) values
                 (2, 'CS', '0', 'Data Source=127.0.0.1,1433;Initial Catalog=Store0002;User ID=cyderex;Password=cyderex'),
                 (3, 'CS', '1', 'Data Source=127.0.0.1,1433;Initial Catalog=Store0003;User ID=cyderex;Password=cyderex'),
@@ -93,8 +93,8 @@ namespace Enterprise.Tests
         [Fact]
         public void ChainStoreWithoutConnectStringStopsTheRunBeforeAnyStore()
         {
-            Env.Psql("CydeRex", @"update system_property_set set prop_set_value = '<CydeRex.Settings.Licensing><StoreType>ChainServer</StoreType></CydeRex.Settings.Licensing>' where prop_set_name = 'CydeRex.Settings.Licensing';
-                delete from StoreConfig;
+            Env.SetSetting("Licensing", "StoreType", "ChainServer");
+            Env.Psql("CydeRex", @"delete from StoreConfig;
                 insert into StoreConfig (StoreId, SoftwareVersion, ItemStatus, ConnectString) values
                 (4, 'CS', '0', 'Data Source=127.0.0.1,1433;Initial Catalog=Store0004;User ID=cyderex;Password=cyderex'),
                 (5, 'CS', '0', null)");

@@ -76,7 +76,7 @@ namespace Enterprise.Tests
         public void CssInstallRefuses()
         {
             File.WriteAllText(_changes, @"[{""ver"": 1, ""facility"": ""001"", ""da"": 512, ""oc"": ""1234"", ""rf"": ""R""}]");
-            Env.Psql("CydeRex", "update system_property_set set prop_set_value = '<CydeRex.Settings.Licensing><StoreType>CSS</StoreType></CydeRex.Settings.Licensing>' where prop_set_name = 'CydeRex.Settings.Licensing'");
+            Env.SetSetting("Licensing", "StoreType", "CSS");
             string output;
             Assert.Equal(-1, (int)(sbyte)Env.RunProgram(Program, "", _programData, out output));
             Assert.Equal("Y", Smi(5, "001234"));

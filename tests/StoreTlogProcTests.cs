@@ -19,8 +19,8 @@ namespace Enterprise.Tests
             Env.Psql("CydeRex", @"insert into MajorDepartment values (1, 'Grocery', 'FOOD'), (2, 'Produce', 'FOOD'), (9, 'Other', 'NONFOOD');
                 insert into Department values (10, 'Canned', 1, null), (20, 'Fruit', 2, null), (90, 'Misc', 9, null);
                 insert into Product (Upc, DepartmentId) values ('0000000001111', 10), ('0000000002222', 20), ('0000000000999', 90);
-                update system_property_set set prop_set_value = replace(prop_set_value, '<Dw_IbmTlogStandaloneTransactionUpc></Dw_IbmTlogStandaloneTransactionUpc>',
-                    '<Dw_IbmTlogStandaloneTransactionUpc>0000000000999</Dw_IbmTlogStandaloneTransactionUpc>') where prop_set_name = 'CydeRex.Settings.Shared';");
+");
+            Env.SetSetting("Shared", "Dw_IbmTlogStandaloneTransactionUpc", "0000000000999");
             Env.Psql("CydeRexDw", @"insert into department_dim values (1, 'Grocery', 'FOOD'), (2, 'Produce', 'FOOD'), (9, 'Other', 'NONFOOD');
                 insert into subdepartment_dim values (10, 'Canned', 1, null), (20, 'Fruit', 2, null), (90, 'Misc', 9, null);");
         }

@@ -7,7 +7,7 @@ using CTS.Common;
 using EnterpriseDT.Net.Ftp;
 using NLog;
 using CydeRex.Common;
-using CydeRex.Pos.IBM.RCO;
+using CydeRex.Pos.Ibm.Rco;
 using CydeRex.Settings;
 using CydeRex.Shared;
 using CydeRex.Shared.Biz;

@@ -1,6 +1,12 @@
 -- The settings of a default install: a StandAlone store, number 1.
 insert into system_property_set (prop_set_name, prop_set_value) values
-('CydeRex.Settings.Shared', '<CydeRex.Settings.Shared><StoreNumber>1</StoreNumber><Dw_TlogPath>/var/tmp/CydeRex/tlogs</Dw_TlogPath><Dw_IbmTlogStandaloneTransactionUpc></Dw_IbmTlogStandaloneTransactionUpc></CydeRex.Settings.Shared>'),
+('CydeRex.Settings.Shared', '<CydeRex.Settings.Shared><StoreNumber>1</StoreNumber><Dw_TlogPath>/var/tmp/CydeRex/tlogs</Dw_TlogPath><Dw_IbmTlogStandaloneTransactionUpc></Dw_IbmTlogStandaloneTransactionUpc>'
+    || '<Dw_TlogStartDate>2000-01-01</Dw_TlogStartDate><Dw_SuppressWarningStringTypes></Dw_SuppressWarningStringTypes>'
+    || '<Dw_StoreClose_BeforeMidnightStartTime>20:00:00</Dw_StoreClose_BeforeMidnightStartTime><Dw_StoreClose_BeforeMidnightEndTime>23:59:59</Dw_StoreClose_BeforeMidnightEndTime>'
+    || '<Dw_StoreClose_AfterMidnightStartTime>13:00:00</Dw_StoreClose_AfterMidnightStartTime><Dw_StoreClose_AfterMidnightEndTime>15:00:00</Dw_StoreClose_AfterMidnightEndTime>'
+    || '<Email_FromAddr>dwtlogproc@cyderex.local</Email_FromAddr><Email_SystemAdministratorEmailAddress>admin@cyderex.local</Email_SystemAdministratorEmailAddress>'
+    || '<Email_SmtpServer>127.0.0.1</Email_SmtpServer><Email_SmtpPort>2525</Email_SmtpPort><Email_EnableSSL>false</Email_EnableSSL>'
+    || '</CydeRex.Settings.Shared>'),
 ('CydeRex.Settings.Store', '<CydeRex.Settings.Store><Pos_Ibm_ControllerTlogPath>/ADX_IDT1</Pos_Ibm_ControllerTlogPath></CydeRex.Settings.Store>'),
 ('CydeRex.Settings.Licensing', '<CydeRex.Settings.Licensing><StoreType>StandAlone</StoreType></CydeRex.Settings.Licensing>');
 

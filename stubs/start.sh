@@ -49,4 +49,7 @@ wait_port 4568
 # FTP (stubs/Ftp): the store controllers and upload hosts, folders under .run/ftp
 running ftp || start_bg ftp /usr/bin/python3 "$ROOT/stubs/Ftp/server.py" "$RUN/ftp" 21
 wait_port 21
+# SMTP: Debian's python3-aiosmtpd on 127.0.0.1:2525, each message a file of the maildir .run/mail
+running smtp || start_bg smtp /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:2525 -c aiosmtpd.handlers.Mailbox "$RUN/mail"
+wait_port 2525
 echo "stand-ins up"

@@ -19,9 +19,10 @@ using CydeRex.Dw.Dal.DatabaseSpecific;
 using CydeRex.Dw.Dal.EntityClasses;
 using CydeRex.Shared.Biz;
 using CydeRex.Shared.Dal.EntityClasses;
-using ICSharpCode.SharpZipLib.Checksums; 
+using ICSharpCode.SharpZipLib.Checksum;
 using ICSharpCode.SharpZipLib.Zip;
 using CTS.Common;
+using Utils = CydeRex.Dw.Biz.Utils;
 
 
 
@@ -1143,9 +1144,11 @@ values (@tlogFileKey, @transDateKey, @transTimeKey, @departmentKey, @storeKey, @
 
 		private static void DirSearch(string sDir, List<string> files, string pattern)
 		{
-			foreach (string f in Directory.GetFiles(sDir, pattern))
+			// The pattern's case is ignored, as on Windows: the logs are staged as *.TLG.
+			foreach (string f in Directory.GetFiles(sDir))
 			{
-				files.Add(f);
+				if (Path.GetExtension(f).Equals(Path.GetExtension(pattern), StringComparison.OrdinalIgnoreCase))
+					files.Add(f);
 			}
 		}
 

@@ -14,6 +14,12 @@ namespace CTS.Common
             return upc.Trim().PadLeft(13, '0');
         }
 
+        /// <summary>The parts of s between separators (none for an empty s).</summary>
+        public static string[] Split(string s, char separator)
+        {
+            return string.IsNullOrEmpty(s) ? new string[0] : s.Split(separator);
+        }
+
         /// <summary>The last length characters of s (all of it when shorter).</summary>
         public static string Right(string s, int length)
         {

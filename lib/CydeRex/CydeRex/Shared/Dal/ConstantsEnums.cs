@@ -6,4 +6,11 @@ namespace CydeRex.Shared.Dal
         StoreId, StoreName, SoftwareVersion, ItemStatus, ConnectString,
         IbmPosIpAddr, IbmPosFtpUid, IbmPosFtpPwd, IbmPosFtpTlogPath, IbmPosFtpTlogFilespec,
     }
+
+    public enum ProductFieldIndex
+    {
+        Upc, BrandId, BrandItemDescription, ProductSize, ProductUom, DepartmentId, ProductStatus, ProductType, SectionId,
+    }
+
+    public enum ProductTypeFieldIndex { ProductType, ProductTypeDescription, IncludeInSales }
 }

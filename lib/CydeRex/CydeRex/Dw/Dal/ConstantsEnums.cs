@@ -1,0 +1,9 @@
+namespace CydeRex.Dw.Dal
+{
+    public enum StoreDimFieldIndex { StoreKey, StoreId, StoreName, TlogSalesDateOffset }
+    public enum DateDimFieldIndex { DateKey, CalendarDate }
+    public enum TlogHistoryFieldIndex
+    {
+        TlogFileKey, FileName, CalendarYear, FilePath, FileDate, FileLength, TlogDateKey, ProcessStartTime, ProcessStopTime, StoreKey,
+    }
+}

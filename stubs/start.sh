@@ -49,6 +49,14 @@ wait_port 4568
 # FTP (stubs/Ftp): the store controllers and upload hosts, folders under .run/ftp
 running ftp || start_bg ftp /usr/bin/python3 "$ROOT/stubs/Ftp/server.py" "$RUN/ftp" 21
 wait_port 21
+# SFTP: Debian's openssh-server on 127.0.0.1:22, with the local accounts of the upload hosts
+if ! (exec 3<>/dev/tcp/127.0.0.1/22) 2>/dev/null && [ "$(id -u)" = 0 ]; then
+  for u in cytavio freshop; do id "$u" > /dev/null 2>&1 || { useradd -m "$u"; echo "$u:$u" | chpasswd; }; done
+  mkdir -p /run/sshd; ssh-keygen -A > /dev/null
+  /usr/sbin/sshd -o ListenAddress=127.0.0.1 -o PasswordAuthentication=yes -o PidFile="$RUN/sshd.pid"
+  wait_port 22
+fi
+
 # SMTP: Debian's python3-aiosmtpd on 127.0.0.1:2525, each message a file of the maildir .run/mail
 running smtp || start_bg smtp /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:2525 -c aiosmtpd.handlers.Mailbox "$RUN/mail"
 wait_port 2525

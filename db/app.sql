@@ -298,3 +298,17 @@ language sql as $$
     where n.StoreId = Rosie_Price.StoreId and n.PriceType = 'N'
     order by n.Upc
 $$;
+
+-- tags of products, in groups (e.g. SEASONAL)
+create table Tag (
+    TagId int primary key,
+    TagName varchar(50) not null,
+    TagGroup varchar(20) not null,
+    IsActive tsql.bit not null default 1
+);
+
+create table ProductTag (
+    Upc char(13) not null,
+    TagId int not null references Tag,
+    primary key (Upc, TagId)
+);

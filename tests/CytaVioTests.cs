@@ -52,6 +52,15 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void FailedUploadSendsNoMarker()
+        {
+            string output;
+            Assert.Equal(0, Env.RunProgramWithSettings(Program, "-date 2026-01-01", _programData, out output, "UploadPath", "no/such/folder"));
+            Assert.Contains("error uploading", output);
+            Assert.Empty(Directory.GetFiles(Upload));
+        }
+
+        [Fact]
         public void UsageAndStoreInstallRefusal()
         {
             string output;

@@ -1,12 +1,7 @@
-using CTS.Common.Collections;
-using CTS.Common.Settings;
 using CTS.Data;
-using CTS.Data.Types;
 using Dapper;
 using NLog;
 using CydeRex.Biz.Poco;
-using CydeRex.GateMedicalData;
-using CydeRex.GateMedicalData.Enum;
 using CydeRex.Settings;
 using System;
 using System.Collections.Concurrent;

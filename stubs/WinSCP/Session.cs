@@ -82,7 +82,7 @@ namespace WinSCP
             {
                 if (_ftp != null)
                 {
-                    if (_ftp.UploadFile(localPath, remotePath, FtpRemoteExists.Overwrite, true) != FtpStatus.Success)
+                    if (_ftp.UploadFile(localPath, remotePath, FtpRemoteExists.Overwrite) != FtpStatus.Success)
                         throw new IOException("upload of " + localPath + " failed");
                 }
                 else

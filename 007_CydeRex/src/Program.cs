@@ -226,7 +226,10 @@ namespace CydeRex
 									}
 									else if (line.StartsWith("*TRAILER"))
 									{
-										// write the terminating record(s) and return
+										// flush the last section as *HEADER does, then write the
+										// terminating record(s) and return
+										if (section != null && (section.Trim() == "" || keptSectionRecords > 0))
+											to.Write(sectionData.ToString());
 										to.WriteLine(line);
 										line = r.ReadLine();
 										to.WriteLine(line);

@@ -19,7 +19,6 @@ using CydeRex.Shared.Dal;
 using CydeRex.Shared.Dal.HelperClasses;
 using CydeRex.Shared.Dal.EntityClasses;
 using CTS.Common;
-using CTS.Framework;
 using NLog;
 using CydeRex.Data.AppDb;
 using CydeRex.Shared.Dal.DatabaseSpecific;
@@ -516,7 +515,7 @@ namespace CydeRex.Store
         // Rows that already have an original key were loaded from the database and are processed.
         // Rows without one are new entries in the collection and are skipped, although the counter
         // still counts them.
-        if (pqi.TestOriginalFieldValueForNull(PosQueueItemFieldIndex.PosQueueItemKey) == false)
+        if (pqi.TestOriginalFieldValueForNull(PosQueueItemFieldIndex.PosQueueItemKey) == true)
           continue;
 
         string msg = string.Format("sending {0} ({1:g0}/{2:g0})",
@@ -652,9 +651,9 @@ namespace CydeRex.Store
 
           if (pqi.TestOriginalFieldValueForNull(PosQueueItemFieldIndex.BatchId) == false)
           {
-            ServiceResult batchSR = _appDbNoTrack.ProductBatchDetail.MarkSent(pqi.Batchid, pqi.Upc);
+            ServiceResult markSentResult = _appDbNoTrack.ProductBatchDetail.MarkSent(pqi.Batchid, pqi.Upc);
 
-            sbStatus.Append(batchSR.MessagesToString());
+            sbStatus.Append(markSentResult.MessagesToString());
 
           }
 

@@ -7,6 +7,14 @@ using System.Linq;
 
 namespace SD.LLBLGen.Pro.ORMSupportClasses
 {
+    /// <summary>A query the adapter sent failed; the database's exception is the inner one.</summary>
+    public class ORMQueryExecutionException : Exception
+    {
+        public ORMQueryExecutionException(string message, Exception inner) : base(message, inner)
+        {
+        }
+    }
+
     public abstract class DataAccessAdapterBase : IDisposable
     {
         readonly SqlConnection _cn;
@@ -57,6 +65,7 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
                 f.IsChanged = false;
             }
             e.IsNew = false;
+            e.Fields.State = EntityState.Fetched;
         }
 
         /// <summary>Fetches the entity by the primary key values it holds; false when no row has them.</summary>
@@ -141,6 +150,7 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
             }
             foreach (var f in entity.Fields.All) { f.IsChanged = false; f.DbValue = f.CurrentValue; }
             entity.IsNew = false;
+            entity.Fields.State = refetchAfterSave ? EntityState.Fetched : EntityState.OutOfSync;
             if (refetchAfterSave) FetchEntity(entity);
             return true;
         }

@@ -53,9 +53,14 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
         public override int GetHashCode() { return Name.GetHashCode(); }
     }
 
+    public enum EntityState { New, Fetched, OutOfSync, Deleted }
+
     public class EntityFields2
     {
         readonly EntityField2[] _fields;
+
+        /// <summary>Where the entity stands against its row; the stand-in keeps it, it does not act on it.</summary>
+        public EntityState State { get; set; }
 
         public EntityFields2(IEnumerable<EntityField2> fields)
         {

@@ -20,6 +20,19 @@ namespace CTS.Common
             return string.IsNullOrEmpty(s) ? new string[0] : s.Split(separator);
         }
 
+        /// <summary>The first length characters of s (all of it when shorter).</summary>
+        public static string Left(string s, int length)
+        {
+            return s.Length <= length ? s : s.Substring(0, length);
+        }
+
+        /// <summary>A UPC for display: 000-00000-00000.</summary>
+        public static string FormatUpc(string upc)
+        {
+            upc = (upc ?? "").Trim();
+            return upc.Length == 13 ? upc.Substring(0, 3) + "-" + upc.Substring(3, 5) + "-" + upc.Substring(8) : upc;
+        }
+
         /// <summary>The last length characters of s (all of it when shorter).</summary>
         public static string Right(string s, int length)
         {

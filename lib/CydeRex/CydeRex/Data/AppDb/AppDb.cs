@@ -5,29 +5,44 @@ namespace CydeRex.Data.AppDb
 {
     /// <summary>
     /// The app database's tables, on one connection (opened here when it is not yet open).
-    /// ApplicationName names the program in what it writes (audit rows).
+    /// ApplicationName names the program in what it writes (audit rows). Its commands run in
+    /// transaction when one is given, without a time limit when noTimeout is set, else with the
+    /// connection's; ownsConnection closes the connection with it.
     /// </summary>
     public class AppDb : IDisposable
     {
-        public AppDb(SqlConnection cn, string applicationName = null)
+        readonly bool _ownsConnection;
+
+        public AppDb(SqlConnection cn, string applicationName = null, SqlTransaction transaction = null, bool noTimeout = false, bool ownsConnection = true)
         {
             Cn = cn;
             ApplicationName = applicationName;
+            Transaction = transaction;
+            CommandTimeout = noTimeout ? 0 : (int?)null;
+            _ownsConnection = ownsConnection;
             if (Cn.State != System.Data.ConnectionState.Open) Cn.Open();
             SystemPropertySet = new SystemPropertySetTable(this);
             Product = new ProductTable(this);
             ProductType = new ProductTypeTable(this);
+            Audit = new AuditTable(this);
+            ProductBatchDetail = new ProductBatchDetailTable(this);
+            ProductBatchDetailStore = new ProductBatchDetailStoreTable(this);
         }
 
         public SqlConnection Cn { get; private set; }
+        public SqlTransaction Transaction { get; private set; }
+        public int? CommandTimeout { get; private set; }
         public string ApplicationName { get; private set; }
+        public AuditTable Audit { get; private set; }
+        public ProductBatchDetailTable ProductBatchDetail { get; private set; }
+        public ProductBatchDetailStoreTable ProductBatchDetailStore { get; private set; }
         public SystemPropertySetTable SystemPropertySet { get; private set; }
         public ProductTable Product { get; private set; }
         public ProductTypeTable ProductType { get; private set; }
 
         public void Dispose()
         {
-            Cn.Dispose();
+            if (_ownsConnection) Cn.Dispose();
         }
     }
 }

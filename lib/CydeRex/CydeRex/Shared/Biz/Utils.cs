@@ -1,5 +1,6 @@
 using System.Data.SqlClient;
 using CTS.Data;
+using CydeRex.Shared.Dal.DatabaseSpecific;
 
 namespace CydeRex.Shared.Biz
 {
@@ -11,6 +12,13 @@ namespace CydeRex.Shared.Biz
             var cn = new SqlConnection(ConnectString(type));
             cn.Open();
             return cn;
+        }
+
+        /// <summary>An adapter on the database of that type, its connection named "[tag]program".</summary>
+        public static DataAccessAdapter NewAdapter(ConnectionType type, string tag)
+        {
+            var cb = new SqlConnectionStringBuilder(ConnectString(type)) { ApplicationName = "[" + tag + "]" + App.Instance.EntryAssemblyName };
+            return new DataAccessAdapter(cb.ConnectionString);
         }
 
         internal static string ConnectString(ConnectionType type)

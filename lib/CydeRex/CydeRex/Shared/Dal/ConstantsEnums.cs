@@ -13,4 +13,22 @@ namespace CydeRex.Shared.Dal
     }
 
     public enum ProductTypeFieldIndex { ProductType, ProductTypeDescription, IncludeInSales }
+
+    public enum PosQueueHeaderFieldIndex { HeaderKey, CreateTime, Source, LoginName, Workstation, Application, ProcessStartTime, ProcessStopTime }
+
+    public enum PosQueueItemFieldIndex { PosQueueItemKey, HeaderKey, Upc, BatchId, ProcessStartTime, ProcessStopTime, ProcessStatus, Successful }
+
+    public enum ProductPriceFieldIndex { PriceType, StoreId, Upc, PriceMethod, DealQty, Price, DealPrice, MultiPriceGroup, AuditSource }
+
+    public enum ProductStoreFieldIndex { Upc, StoreId, PosValid, TaxA, TaxF, FoodStamp, Wic, WicCvv, CouponUpc, AuditSource }
+
+    public enum Register4680FieldIndex { Upc, StoreId, WeightPriceRequired, Discountable, LinkCode, UserData1, UserData2, AuditSource }
+
+    public enum ProductBatchHeaderFieldIndex
+    {
+        BatchId, Description, StartDate, EndDate, ShowInProcessItemUpdates, AutoApplyOnTime, AutoApplyOnSentTime, AutoApplyOffTime, AutoApplyOffSentTime,
+        UnifyDiscTracking, BatchTypeKey,
+    }
+
+    public enum ProductBatchDetailFieldIndex { BatchId, Upc }
 }

@@ -1,3 +1,4 @@
+using CydeRex.Shared.Dal.HelperClasses;
 using SD.LLBLGen.Pro.ORMSupportClasses;
 
 namespace CydeRex.Shared.Dal.EntityClasses
@@ -32,5 +33,10 @@ namespace CydeRex.Shared.Dal.EntityClasses
         public short DepartmentId { get { return GetValue<short>((int)ProductFieldIndex.DepartmentId); } set { SetValue((int)ProductFieldIndex.DepartmentId, value); } }
         public string ProductStatus { get { return GetValue<string>((int)ProductFieldIndex.ProductStatus); } set { SetValue((int)ProductFieldIndex.ProductStatus, value); } }
         public string ProductType { get { return GetValue<string>((int)ProductFieldIndex.ProductType); } set { SetValue((int)ProductFieldIndex.ProductType, value); } }
+
+        /// <summary>The product's prices, register records and store rows (of every store), when fetched with it.</summary>
+        public EntityCollection<ProductPriceEntity> ProductPrice { get; } = new EntityCollection<ProductPriceEntity>();
+        public EntityCollection<Register4680Entity> Register4680 { get; } = new EntityCollection<Register4680Entity>();
+        public EntityCollection<ProductStoreEntity> ProductStore { get; } = new EntityCollection<ProductStoreEntity>();
     }
 }

@@ -7,7 +7,8 @@ insert into system_property_set (prop_set_name, prop_set_value) values
     || '<Email_FromAddr>dwtlogproc@cyderex.local</Email_FromAddr><Email_SystemAdministratorEmailAddress>admin@cyderex.local</Email_SystemAdministratorEmailAddress>'
     || '<Email_SmtpServer>127.0.0.1</Email_SmtpServer><Email_SmtpPort>2525</Email_SmtpPort><Email_EnableSSL>false</Email_EnableSSL>'
     || '</CydeRex.Settings.Shared>'),
-('CydeRex.Settings.Store', '<CydeRex.Settings.Store><Pos_Ibm_ControllerTlogPath>/ADX_IDT1</Pos_Ibm_ControllerTlogPath></CydeRex.Settings.Store>'),
+('CydeRex.Settings.Store', '<CydeRex.Settings.Store><Pos_Ibm_ControllerTlogPath>/ADX_IDT1</Pos_Ibm_ControllerTlogPath>'
+    || '<ReportProc_PollingInterval>60000</ReportProc_PollingInterval><ReportProc_Port>8008</ReportProc_Port><ReportProc_MaxRunMinutes>60</ReportProc_MaxRunMinutes></CydeRex.Settings.Store>'),
 ('CydeRex.Settings.Licensing', '<CydeRex.Settings.Licensing><StoreType>StandAlone</StoreType></CydeRex.Settings.Licensing>');
 
 -- the install's own store

@@ -8,11 +8,9 @@ using System.Threading;
 
 using Dapper;
 using DevExpress.XtraReports.UI;
-using Framework;
 using CydeRex.Data;
 using CydeRex.Data.AppDb;
 using CydeRex.Reports;
-using TSID;
 using NLog;
 
 

@@ -27,6 +27,7 @@ namespace CydeRex.Data.AppDb
             Audit = new AuditTable(this);
             ProductBatchDetail = new ProductBatchDetailTable(this);
             ProductBatchDetailStore = new ProductBatchDetailStoreTable(this);
+            ReceiveHeader = new ReceiveHeaderTable(this);
         }
 
         public SqlConnection Cn { get; private set; }
@@ -36,6 +37,7 @@ namespace CydeRex.Data.AppDb
         public AuditTable Audit { get; private set; }
         public ProductBatchDetailTable ProductBatchDetail { get; private set; }
         public ProductBatchDetailStoreTable ProductBatchDetailStore { get; private set; }
+        public ReceiveHeaderTable ReceiveHeader { get; private set; }
         public SystemPropertySetTable SystemPropertySet { get; private set; }
         public ProductTable Product { get; private set; }
         public ProductTypeTable ProductType { get; private set; }

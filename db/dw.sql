@@ -504,3 +504,13 @@ create function s3_dw_rollup_group(tlogFileKey int) returns void language sql as
     where h.tlog_file_key = tlogFileKey
     group by h.tlog_file_key, h.store_key, k.major_grouping
 $$;
+
+-- ---------------------------------------------------------------------------------------------
+-- the Dw web service: product lists kept under a session key
+
+create function CreateSessionKey() returns varchar language sql volatile as $$ select replace(gen_random_uuid()::text, '-', '') $$;
+
+create table product_list (
+    session_key varchar(40) not null,
+    upc char(13) not null
+);

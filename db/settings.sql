@@ -9,6 +9,7 @@ insert into system_property_set (prop_set_name, prop_set_value) values
     || '</CydeRex.Settings.Shared>'),
 ('CydeRex.Settings.Store', '<CydeRex.Settings.Store><Pos_Ibm_ControllerTlogPath>/ADX_IDT1</Pos_Ibm_ControllerTlogPath>'
     || '<ReportProc_PollingInterval>60000</ReportProc_PollingInterval><ReportProc_Port>8008</ReportProc_Port><ReportProc_MaxRunMinutes>60</ReportProc_MaxRunMinutes></CydeRex.Settings.Store>'),
+('WELVANIX.Framework.Settings.ErrorHandlingSettings', '<WELVANIX.Framework.Settings.ErrorHandlingSettings><ErrorReportsPath>/var/tmp/CydeRex/errorreports</ErrorReportsPath></WELVANIX.Framework.Settings.ErrorHandlingSettings>'),
 ('CydeRex.Settings.Licensing', '<CydeRex.Settings.Licensing><StoreType>StandAlone</StoreType></CydeRex.Settings.Licensing>');
 
 -- the install's own store

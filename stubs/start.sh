@@ -60,4 +60,34 @@ fi
 # SMTP: Debian's python3-aiosmtpd on 127.0.0.1:2525, each message a file of the maildir .run/mail
 running smtp || start_bg smtp /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:2525 -c aiosmtpd.handlers.Mailbox "$RUN/mail"
 wait_port 2525
+# ElteNia (012): nginx on 127.0.0.1:8012 hands requests to fastcgi-mono-server4 (127.0.0.1:9012),
+# Mono's ASP.NET serving the site 012_CydeRex/web (built by dotnet build)
+if ! running fastcgi; then
+  ProgramData="$ROOT/instance" start_bg fastcgi fastcgi-mono-server4 /applications=/:"$ROOT/012_CydeRex/web" /socket=tcp:127.0.0.1:9012 /printlog
+fi
+if ! running nginx; then
+  mkdir -p "$RUN/nginx"
+  cat > "$RUN/nginx/nginx.conf" <<CONF
+worker_processes 1;
+pid $RUN/nginx.pid;
+error_log $RUN/log/nginx.log;
+events { worker_connections 64; }
+http {
+  access_log off;
+  client_body_temp_path $RUN/nginx; fastcgi_temp_path $RUN/nginx; proxy_temp_path $RUN/nginx; uwsgi_temp_path $RUN/nginx; scgi_temp_path $RUN/nginx;
+  server {
+    listen 127.0.0.1:8012;
+    root $ROOT/012_CydeRex/web;
+    location / {
+      include /etc/nginx/fastcgi_params;
+      fastcgi_param PATH_INFO "";
+      fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
+      fastcgi_pass 127.0.0.1:9012;
+    }
+  }
+}
+CONF
+  nginx -c "$RUN/nginx/nginx.conf"
+fi
+wait_port 9012; wait_port 8012
 echo "stand-ins up"

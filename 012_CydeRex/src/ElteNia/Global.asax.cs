@@ -7,6 +7,7 @@ using NLog;
 using CydeRex;
 using CydeRex.Data;
 using ServiceStack.Text;
+using Settings = CydeRex.Settings;
 
 namespace ElteNia
 {
@@ -97,7 +98,7 @@ namespace ElteNia
                     // This uses the DataController default connection rather than
                     // App.Instance.Connection. That value is only assigned inside SetupConnection,
                     // which may be the step that failed.
-                    report.SaveToDb(WELVANIX.Data.DataController.DefaultConnection.ConnectString);
+                    report.SaveToDb(CTS.Data.DataController.DefaultConnection.ConnectString);
                 }
                 catch (Exception reportEx)
                 {
@@ -201,26 +202,26 @@ namespace ElteNia
                 throw new ArgumentException("No connection named '" + connName + "' was found");
 
             // Create connection profile
-            WELVANIX.Data.ConnectionProfile profile = new WELVANIX.Data.ConnectionProfile(CydeRex.App.Instance.Connection.Name);
+            CTS.Data.ConnectionProfile profile = new CTS.Data.ConnectionProfile(CydeRex.App.Instance.Connection.Name);
             // Instance types other than these three add no connections, so the profile stays
             // empty.
             switch (CydeRex.App.Instance.InstanceType)
             {
                 case InstanceType.Store:
                 case InstanceType.Hybrid:
-                    profile.Connections.Add("Store", new WELVANIX.Data.DataConnection("Store", CydeRex.App.Instance.Connection.AppConnectString));
-                    profile.Connections.Add("Dw", new WELVANIX.Data.DataConnection("Dw", CydeRex.App.Instance.Connection.DwConnectString));
+                    profile.Connections.Add("Store", new CTS.Data.DataConnection("Store", CydeRex.App.Instance.Connection.AppConnectString));
+                    profile.Connections.Add("Dw", new CTS.Data.DataConnection("Dw", CydeRex.App.Instance.Connection.DwConnectString));
                     profile.DefaultConnectionName = "Store";
                     break;
                 case InstanceType.Headquarters:
-                    profile.Connections.Add("Hq", new WELVANIX.Data.DataConnection("Hq", CydeRex.App.Instance.Connection.AppConnectString));
-                    profile.Connections.Add("Dw", new WELVANIX.Data.DataConnection("Dw", CydeRex.App.Instance.Connection.DwConnectString));
+                    profile.Connections.Add("Hq", new CTS.Data.DataConnection("Hq", CydeRex.App.Instance.Connection.AppConnectString));
+                    profile.Connections.Add("Dw", new CTS.Data.DataConnection("Dw", CydeRex.App.Instance.Connection.DwConnectString));
                     profile.DefaultConnectionName = "Hq";
                     break;
             }
   
             // The profile is published only after all of its connections have been added.
-            WELVANIX.Data.DataController.ConnectionProfile = profile;
+            CTS.Data.DataController.ConnectionProfile = profile;
         }
 
         private void Startup()

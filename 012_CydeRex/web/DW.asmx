@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="DW.asmx.cs" Class="CydeRex.Dw.Services.Dw" %>

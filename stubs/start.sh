@@ -65,6 +65,9 @@ wait_port 2525
 if ! running fastcgi; then
   ProgramData="$ROOT/instance" start_bg fastcgi fastcgi-mono-server4 /applications=/:"$ROOT/012_CydeRex/web" /socket=tcp:127.0.0.1:9012 /printlog
 fi
+# the ordering web services of Ordering (013): nginx on 127.0.0.1:8013, fastcgi-mono-server4
+# (127.0.0.1:9013) serving stubs/OrderingServer/web
+running fastcgi-ordering || start_bg fastcgi-ordering fastcgi-mono-server4 /applications=/:"$ROOT/stubs/OrderingServer/web" /socket=tcp:127.0.0.1:9013 /printlog
 if ! running nginx; then
   mkdir -p "$RUN/nginx"
   cat > "$RUN/nginx/nginx.conf" <<CONF
@@ -85,9 +88,21 @@ http {
       fastcgi_pass 127.0.0.1:9012;
     }
   }
+  server {
+    listen 127.0.0.1:8013;
+    root $ROOT/stubs/OrderingServer/web;
+    location / {
+      include /etc/nginx/fastcgi_params;
+      fastcgi_param PATH_INFO "";
+      fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
+      fastcgi_pass 127.0.0.1:9013;
+    }
+  }
 }
 CONF
   nginx -c "$RUN/nginx/nginx.conf"
 fi
-wait_port 9012; wait_port 8012
+wait_port 9012; wait_port 8012; wait_port 9013; wait_port 8013
+# the handheld's screen for Ordering (013): Xvfb display :99
+running xvfb || start_bg xvfb Xvfb :99 -screen 0 800x700x24 -nolisten tcp
 echo "stand-ins up"

@@ -30,7 +30,7 @@ namespace Enterprise.Tests
         }
 
         /// <summary>The main form after its start (configuration, sign-on, server, open orders).</summary>
-        static MainForm Start()
+        internal static MainForm Start()
         {
             var main = new MainForm();
             main.Show();

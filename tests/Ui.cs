@@ -19,7 +19,7 @@ namespace Enterprise.Tests
     static class Ui
     {
         static readonly BlockingCollection<Action> _work = new BlockingCollection<Action>();
-        static readonly Queue<KeyValuePair<Func<Form, bool>, Action<Form>>> _answers = new Queue<KeyValuePair<Func<Form, bool>, Action<Form>>>();
+        static readonly List<KeyValuePair<Func<Form, bool>, Action<Form>>> _answers = new List<KeyValuePair<Func<Form, bool>, Action<Form>>>();
         static Exception _answerError;
 
         static Ui()
@@ -61,26 +61,26 @@ namespace Enterprise.Tests
         /// <summary>Answers the next dialog of type T that shows.</summary>
         public static void Answer<T>(Action<T> answer) where T : Form
         {
-            _answers.Enqueue(new KeyValuePair<Func<Form, bool>, Action<Form>>(f => f is T, f => answer((T)f)));
+            _answers.Add(new KeyValuePair<Func<Form, bool>, Action<Form>>(f => f is T, f => answer((T)f)));
         }
 
         /// <summary>Answers the next message box with result; check gets its text.</summary>
         public static void AnswerMessage(DialogResult result, Action<string> check = null)
         {
-            _answers.Enqueue(new KeyValuePair<Func<Form, bool>, Action<Form>>(f => f.GetType().Name == "MessageBoxForm", f =>
+            _answers.Add(new KeyValuePair<Func<Form, bool>, Action<Form>>(f => f.GetType().Name == "MessageBoxForm", f =>
             {
                 check?.Invoke(Get<string>(f, "msgbox_text"));
                 f.DialogResult = result;
             }));
         }
 
+        /// <summary>Runs the first queued answer that fits the dialog on top.</summary>
         static void AnswerNext()
         {
-            if (_answers.Count == 0) return;
-            var next = _answers.Peek();
-            var dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Modal && next.Key(f));
-            if (dialog == null) return;
-            _answers.Dequeue();
+            var dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Modal);
+            if (dialog == null || !_answers.Any(a => a.Key(dialog))) return;
+            var next = _answers.First(a => a.Key(dialog));
+            _answers.Remove(next);
             dialog.BeginInvoke(new Action(() =>
             {
                 try { next.Value(dialog); }

@@ -25,6 +25,8 @@ namespace CydeRex.Biz
             searchTextbox.Size = new Size(472, 38);
             searchTextbox.KeyPress += new KeyPressEventHandler(this.searchTextbox_KeyPress);
             Controls.Add(searchTextbox);
+            itemLabel.Visible = false;
+            ActiveControl = searchTextbox;
             chooseButton = new Button();
             chooseButton.Location = new Point(320, 544);
             chooseButton.Size = new Size(160, 60);

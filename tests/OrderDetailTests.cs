@@ -1,0 +1,201 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using CydeRex.Lib;
+using Ordering;
+using Xunit;
+
+namespace Enterprise.Tests
+{
+    /// <summary>
+    /// Ordering (013): the order-line screen, opened by Scan on the header of open order 1 of
+    /// Northwind (5), whose products are COFFEE (order codes 123456 and 123457, alternate UPC
+    /// ...899) and TEA (234567, not PosValid); order 2 is a sent order of a week ago.
+    /// </summary>
+    public class OrderDetailTests
+    {
+        public OrderDetailTests()
+        {
+            Env.ResetDb();
+            Env.Psql("CydeRex", @"insert into Supplier (SupplierId, SupplierName) values (5, 'Northwind');
+                insert into SupplierOrderParams values (5, null, 50, 10);
+                insert into Brand values (1, 'ACME');
+                insert into Product (Upc, BrandId, BrandItemDescription, ProductSize, ProductUom) values
+                    ('0001234567890', 1, 'COFFEE', 12, 'OZ'), ('0001234567891', 1, 'TEA', 20, 'CT');
+                insert into ProductStore (Upc, StoreId, PosValid) values ('0001234567890', 1, 1), ('0001234567891', 1, 0);
+                insert into ProductPrice (Upc, StoreId, PriceType, Price) values ('0001234567890', 1, 'N', 5.99), ('0001234567891', 1, 'N', 3.49);
+                insert into SupplierProduct (SupplierId, SupplierSku, Upc, PackSize, CaseCost) values (5, '123456', '0001234567890', 12, 36),
+                    (5, '123457', '0001234567890', 24, 70), (5, '234567', '0001234567891', 6, 12);
+                insert into ProductXref values ('0001234567890', '0001234567899');
+                insert into OrdHeader (SupplierId, DelivDt, PoNmbr, OrderStatus) values (5, current_date + 3, 'PO-1', 4), (5, current_date - 7, 'PO-0', 14);
+                insert into OrdDetail values (2, '123456', '0001234567890', 4, 'ONFILE', 36);");
+        }
+
+        /// <summary>
+        /// Opens the line screen of order 1 as a user does (the program's main form, Open, Scan)
+        /// and runs lines on it, then Esc; after gets the header then.
+        /// </summary>
+        internal static void Scan(Action<OrderDetailForm2> lines, Action<OrderHeaderForm> after = null)
+        {
+            Ui.Answer<OrderHeaderForm>(h =>
+            {
+                Ui.Call(h, "scanButton_Click");
+                after?.Invoke(h);
+                h.Close();
+            });
+            Ui.Answer<OrderDetailForm2>(f =>
+            {
+                lines(f);
+                f.HandleEscKey();
+            });
+            using (var main = OrderingTests.Start())
+                Ui.Call(main, "openButton_Click");
+        }
+
+        internal static void Type(OrderDetailForm2 f, string code)
+        {
+            Ui.Enter(f, "upcTextbox", code, "upcTextbox_KeyPress");
+        }
+
+        internal static string Line(string orderCd)
+        {
+            return OrderingTests.App<string>("select LineType + ':' + cast(OrderQty as varchar(5)) from OrdDetail where OrdId = 1 and OrderCd = '" + orderCd + "'");
+        }
+
+        static string Text(object form, string label)
+        {
+            return Ui.Get<Control>(form, label).Text;
+        }
+
+        [Fact]
+        public void AScanAddsTheLineAndTheSameScanAddsACase()
+        {
+            Ui.Run(() => Scan(f =>
+            {
+                f.OnDecode(new DecodeEventArgs { Symbology = Symbology.UPCA, Data = "001234567890" });
+                Assert.Equal("123-456", Text(f, "skuLabel"));
+                Assert.Equal("ACME COFFEE", Text(f, "itemDescriptionLabel"));
+                Assert.Equal("36.00cs / 3.000u", Text(f, "lblCost"));
+                Assert.Equal("1", Text(f, "casesTextbox"));
+                f.OnDecode(new DecodeEventArgs { Symbology = Symbology.UPCA, Data = "001234567890" });
+                Assert.Equal("2", Text(f, "casesTextbox"));
+            }, header =>
+            {
+                Assert.Equal("2", Text(header, "lblCaseCount"));
+                Assert.Equal("72.00", Text(header, "lblTotalCost"));
+            }));
+            Assert.Equal("ONFILE:2", Line("123456"));
+        }
+
+        [Fact]
+        public void EnterInCsSetsTheQuantityWithinTheSuppliersLimitsAskingAboveItsPromptLevel()
+        {
+            Ui.AnswerMessage(DialogResult.OK, text => Assert.Equal("Order quantity must be between 0 and 50.", text));
+            Ui.AnswerMessage(DialogResult.OK, text => Assert.Equal("Do you really want to order 12 cases?", text));
+            Ui.Run(() => Scan(f =>
+            {
+                Type(f, "123456");
+                Ui.Enter(f, "casesTextbox", "60", "casesTextbox_KeyPress");
+                Ui.Enter(f, "casesTextbox", "12", "casesTextbox_KeyPress");
+            }));
+            Assert.Equal("ONFILE:12", Line("123456"));
+        }
+
+        [Fact]
+        public void ACodeNotOnFileBecomesANofLine()
+        {
+            Ui.Run(() => Scan(f =>
+            {
+                Type(f, "999999");
+                Assert.Equal("NOF", Text(f, "orderItemTypeLabel"));
+            }));
+            Assert.Equal("NOF:1", Line("999999"));
+        }
+
+        [Fact]
+        public void DeleteRemovesTheLineAndClearClearsTheScreen()
+        {
+            Ui.Run(() => Scan(f =>
+            {
+                Type(f, "999999");
+                Type(f, "123456");
+                Ui.Call(f, "deleteButton_Click");
+                Assert.Equal("", Text(f, "skuLabel"));
+                Type(f, "999999");
+                Ui.Call(f, "clearButton_Click");
+                Assert.Equal("", Text(f, "upcTextbox"));
+            }));
+            Assert.Null(Line("123456"));
+            Assert.Equal("NOF:1", Line("999999"));
+        }
+
+        [Fact]
+        public void SwapReplacesTheLineByACrossReferencedOrderCode()
+        {
+            Ui.Answer<XrefForm2>(x =>
+            {
+                Assert.Equal(new[] { "123-456", "123-457" }, Ui.Get<ListView>(x, "upcXrefListview").Items.Cast<ListViewItem>().Select(i => i.Text));
+                Assert.Equal("000-12345-67899", Ui.Get<ListView>(x, "skuXrefListview").Items[0].Text);
+                Ui.Select(x, "upcXrefListview", "123-457");
+                Ui.Call(x, "btnSwap_Click");
+            });
+            Ui.Run(() => Scan(f =>
+            {
+                Type(f, "0001234567899");
+                Assert.Equal("Sku:2 Upc:1", Text(f, "xrefButton"));
+                Ui.Call(f, "xrefButton_Click");
+                Assert.Equal("123-457", Text(f, "skuLabel"));
+            }));
+            Assert.Null(Line("123456"));
+            Assert.Equal("ONFILE:1", Line("123457"));
+        }
+
+        [Fact]
+        public void PickSetsThePreviousOrderAndListChoosesALineOfTheOrder()
+        {
+            Ui.Answer<PickOrderForm>(p =>
+            {
+                Ui.Select(p, "ordersListview", DateTime.Today.AddDays(-7).ToString("MM/dd/yy"));
+                Ui.Call(p, "chooseButton_Click");
+            });
+            Ui.Answer<ItemListForm>(l =>
+            {
+                Assert.Equal("1 items", Text(l, "itemCountLabel"));
+                Ui.Select(l, "itemsListview", "123456");
+                Ui.Call(l, "chooseButton_Click");
+            });
+            Ui.Answer<CydeRex.Biz.ItemSearchForm>(s =>
+            {
+                Ui.Enter(s, "searchTextbox", "coffee", "searchTextbox_KeyPress");
+                Ui.Select(s, "listView", "0001234567890");
+                Ui.Call(s, "chooseButton_Click");
+            });
+            Ui.Run(() => Scan(f =>
+            {
+                Ui.Call(f, "pickPrevOrderButton_Click");
+                Assert.Equal("2", Text(f, "previousOrderIdTextbox"));
+                Type(f, "123456");
+                var history = Ui.Get<ListView>(f, "orderHistoryListview").Items[0];
+                Assert.Equal("4|PO-0|Sent", history.SubItems[1].Text + "|" + history.SubItems[2].Text + "|" + history.SubItems[3].Text);
+                Ui.Call(f, "clearButton_Click");
+                Ui.Call(f, "listButton_Click");
+                Assert.Equal("123-456", Text(f, "skuLabel"));
+                Ui.Call(f, "searchButton_Click");
+                Assert.Equal("0001234567890", Text(f, "upcTextbox"));
+            }));
+        }
+
+        [Fact]
+        public void AnOrderClosedMeanwhileLocksTheScreen()
+        {
+            Ui.Run(() => Scan(f =>
+            {
+                Env.Psql("CydeRex", "update OrdHeader set OrderStatus = 7 where OrdId = 1");
+                Type(f, "123456");
+                Assert.Equal("Order must be in 'Open' status to be updated.", Text(f, "messageLabel"));
+                Assert.False(Ui.Get<TextBox>(f, "upcTextbox").Enabled);
+            }));
+            Assert.Null(Line("123456"));
+        }
+    }
+}

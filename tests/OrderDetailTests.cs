@@ -197,5 +197,58 @@ namespace Enterprise.Tests
             }));
             Assert.Null(Line("123456"));
         }
+    
+
+        [Fact]
+        public void APosValidFixQueuesTheItemForThePosAndLabelsAreRequested()
+        {
+            Ui.AnswerMessage(DialogResult.Yes, text => Assert.Equal("Change PosValid from No->YES and update POS?", text));
+            Ui.Answer<CydeRex.Biz.LabelRequestForm>(l => Ui.Call(l, "requestButton_Click"));
+            Ui.Run(() => Scan(f =>
+            {
+                Type(f, "234567");
+                Assert.Equal("Yes", Text(f, "posValidLabel"));
+                Ui.Call(f, "quickLabelButton_Click");
+                Ui.Call(f, "updatePosButton_Click");
+            }));
+            Assert.Equal(1, OrderingTests.App<int>("select count(*) from ProductStore where Upc = '0001234567891' and PosValid = 1"));
+            Assert.Equal(2, OrderingTests.App<int>(@"select count(*) from PosQueueHeader h join PosQueueItem i on i.HeaderKey = h.HeaderKey
+                where h.Source = 'HH Ordering' and h.LoginName = 'handheld' and h.ProcessStopTime is null and i.Upc = '0001234567891'"));
+            Assert.Equal(2, OrderingTests.App<int>("select count(*) from LabelRequest where Upc = '0001234567891' and UserId = 'handheld'"));
+        }
+
+        [Fact]
+        public void TheItemsSalesDealsAndBatchesAreShown()
+        {
+            Env.Psql("CydeRex", @"insert into ProductBatchHeader (BatchId, StartDate, EndDate, Description) values (7, current_date - 1, current_date + 5, 'Week');
+                insert into ProductBatchDetail (BatchId, Upc, BatchSpecialPrice) values (7, '0001234567890', 4.99);
+                insert into ProductBatchStore values (7, 1);
+                insert into AllowanceBatchHeader values (1, 5, current_date - 1, current_date + 3, 'Promo deal');
+                insert into AllowanceBatchDetail values (1, '0001234567890', 0.50);");
+            Env.Psql("CydeRexDw", @"insert into product_dim (product_key, upc) values (1, '0001234567890');
+                insert into daily_sales_fact (trans_date_key, product_key, store_key, tlog_file_key, sales_quantity, sales_dollar_amount, cost_dollar_amount, assumed_cost_flag)
+                values (to_char(current_date, 'YYYYMMDD')::int, 1, 1, 1, 3, 14.97, 9, 0), (to_char(current_date - 7, 'YYYYMMDD')::int, 1, 1, 1, 2, 11.98, 6, 0);");
+            Func<Form, string> firstRow = form => string.Join("|", Ui.Get<ListView>(form, "listView").Items[0].SubItems.Cast<ListViewItem.ListViewSubItem>().Select(i => i.Text));
+            Ui.Answer<CydeRex.Biz.WeeklyItemSalesForm>(w =>
+            {
+                Assert.Equal(DateTime.Today.AddDays(6 - (int)DateTime.Today.DayOfWeek).ToString("MM/dd/yy") + "|3|14.97", firstRow(w));
+                Assert.Equal("2", Ui.Get<ListView>(w, "listView").Items[1].SubItems[1].Text);
+                w.HandleEscKey();
+            });
+            Ui.Answer<CydeRex.Biz.ItemSalesForm>(p => { Assert.StartsWith("7-Week|", firstRow(p)); Assert.EndsWith("|4.99|3|14.97", firstRow(p)); p.Close(); });
+            Ui.Answer<CydeRex.Biz.ItemAllowancesForm>(a => { Assert.StartsWith("Promo deal|", firstRow(a)); Assert.EndsWith("|0.50|6.00", firstRow(a)); a.Close(); });
+            Ui.Answer<CydeRex.Biz.ActiveBatchesForm>(b => { Assert.StartsWith("7-Week|", firstRow(b)); Assert.EndsWith("|4.99", firstRow(b)); b.Close(); });
+            Ui.Run(() => Scan(f =>
+            {
+                Type(f, "123456");
+                Assert.Equal("1 Deals", Text(f, "dealsButton"));
+                Assert.Equal("-6.00/cs", Text(f, "lblDeal"));
+                Assert.Equal("1 Active Batches", Text(f, "btnBatches"));
+                Ui.Call(f, "salesButton_Click");
+                Ui.Call(f, "promotedSalesButton_Click_1");
+                Ui.Call(f, "dealsButton_Click");
+                Ui.Call(f, "btnBatches_Click");
+            }));
+        }
     }
 }

@@ -68,7 +68,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void AScanAddsTheLineAndTheSameScanAddsACase()
+        public void AScanAddsTheLineTheSameScanAddsACaseAndCsSetsItBack()
         {
             Ui.Run(() => Scan(f =>
             {
@@ -79,12 +79,14 @@ namespace Enterprise.Tests
                 Assert.Equal("1", Text(f, "casesTextbox"));
                 f.OnDecode(new DecodeEventArgs { Symbology = Symbology.UPCA, Data = "001234567890" });
                 Assert.Equal("2", Text(f, "casesTextbox"));
+                Assert.Equal("ONFILE:2", Line("123456"));
+                Ui.Enter(f, "casesTextbox", "1", "casesTextbox_KeyPress");
             }, header =>
             {
-                Assert.Equal("2", Text(header, "lblCaseCount"));
-                Assert.Equal("72.00", Text(header, "lblTotalCost"));
+                Assert.Equal("1", Text(header, "lblCaseCount"));
+                Assert.Equal("36.00", Text(header, "lblTotalCost"));
             }));
-            Assert.Equal("ONFILE:2", Line("123456"));
+            Assert.Equal("ONFILE:1", Line("123456"));
         }
 
         [Fact]
@@ -160,6 +162,11 @@ namespace Enterprise.Tests
             });
             Ui.Answer<ItemListForm>(l =>
             {
+                Assert.Equal("0 items", Text(l, "itemCountLabel"));
+                Ui.Call(l, "backButton_Click");
+            });
+            Ui.Answer<ItemListForm>(l =>
+            {
                 Assert.Equal("1 items", Text(l, "itemCountLabel"));
                 Ui.Select(l, "itemsListview", "123456");
                 Ui.Call(l, "chooseButton_Click");
@@ -172,6 +179,7 @@ namespace Enterprise.Tests
             });
             Ui.Run(() => Scan(f =>
             {
+                Ui.Call(f, "listButton_Click");
                 Ui.Call(f, "pickPrevOrderButton_Click");
                 Assert.Equal("2", Text(f, "previousOrderIdTextbox"));
                 Type(f, "123456");
@@ -202,10 +210,14 @@ namespace Enterprise.Tests
         [Fact]
         public void APosValidFixQueuesTheItemForThePosAndLabelsAreRequested()
         {
+            Ui.AnswerMessage(DialogResult.No, text => Assert.Equal("Change PosValid from No->YES and update POS?", text));
+            Ui.AnswerMessage(DialogResult.No, text => Assert.Equal("Disable PosValid prompt for this session?", text));
             Ui.AnswerMessage(DialogResult.Yes, text => Assert.Equal("Change PosValid from No->YES and update POS?", text));
             Ui.Answer<CydeRex.Biz.LabelRequestForm>(l => Ui.Call(l, "requestButton_Click"));
             Ui.Run(() => Scan(f =>
             {
+                Type(f, "234567");
+                Type(f, "999999");
                 Type(f, "234567");
                 Assert.Equal("Yes", Text(f, "posValidLabel"));
                 Ui.Call(f, "quickLabelButton_Click");

@@ -120,8 +120,8 @@ namespace Enterprise.Tests
                 Assert.Equal("3", Ui.Get<Label>(f, "lblCaseCount").Text);
                 Ui.Get<TextBox>(f, "poNumberTextbox").Text = "PO-77";
                 Ui.Get<DateTimePicker>(f, "deliveryDateDateTimePicker").Value = DateTime.Today.AddDays(20);
-                Ui.Get<CheckBox>(f, "chkTotalUnit").Checked = true;
-                Ui.Get<CheckBox>(f, "closedCheckbox").Checked = true;
+                Ui.Get<CheckBox>(f, "chkTotalUnit").CheckState = CheckState.Checked;
+                Ui.Get<CheckBox>(f, "closedCheckbox").CheckState = CheckState.Checked;
                 Ui.Call(f, "closeButton_Click");
             });
             Ui.AnswerMessage(DialogResult.Yes, text => Assert.Equal("Save changes?", text));
@@ -135,7 +135,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void ASentOrderIsNotSavedAndShowsItsConfirmationNumber()
+        public void UncheckingClosedOpensTheFieldsButASentOrderIsNotSaved()
         {
             Ui.Run(() =>
             {
@@ -143,6 +143,9 @@ namespace Enterprise.Tests
                 {
                     header.Show();
                     Assert.False(Ui.Get<Button>(header, "scanButton").Visible || Ui.Get<Button>(header, "btnSend").Visible);
+                    Assert.False(Ui.Get<TextBox>(header, "poNumberTextbox").Enabled);
+                    Ui.Get<CheckBox>(header, "closedCheckbox").CheckState = CheckState.Unchecked;
+                    Assert.True(Ui.Get<TextBox>(header, "poNumberTextbox").Enabled);
                     Ui.Get<TextBox>(header, "poNumberTextbox").Text = "CHANGED";
                     Ui.Call(header, "saveButton_Click");
                     Assert.Equal("Order was sent.  Conf #:2612010900-3 ", Ui.Get<Label>(header, "statusLabel").Text);

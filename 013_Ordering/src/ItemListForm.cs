@@ -38,8 +38,7 @@ namespace Ordering
 
 		/// <summary>
 		/// Fills one row per detail line. The designer's sample row is cleared first so only real
-		/// items appear; with null or empty details the list stays empty and the count label keeps
-		/// its designer text.
+		/// items appear; with null or empty details the list stays empty and the count shows 0 items.
 		/// </summary>
 		public ItemListForm( OrdDetailGridRow[] details, Form sender)
 		{
@@ -74,9 +73,9 @@ namespace Ordering
 					ListViewItem item = new ListViewItem( values );
 					itemsListview.Items.Add( item );
 				}
-				itemCountLabel.Text = string.Format("{0:n0} items",
-													details.Length);
 			}
+			itemCountLabel.Text = string.Format("{0:n0} items",
+												itemsListview.Items.Count);
 		}
 
 		private void chooseButton_Click(object sender, System.EventArgs e)

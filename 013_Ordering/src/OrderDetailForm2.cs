@@ -368,6 +368,7 @@ namespace Ordering
                             // The displayed count is updated only after the server accepts the
                             // change, so a failure leaves the old value on screen.
                             casesTextbox.Text = newQuantity.ToString("g0");
+                            casesTextbox.Tag = newQuantity;
                             UpdateMessageLabel(response.CaseCount, response.LineCount, response.TotalCost, null);
                         }
                         else
@@ -1216,6 +1217,7 @@ namespace Ordering
         private void AttemptOrderItemResponseToScreen(AttemptOrderItemResponse response)
         {
             bool promptOnAnything = false;
+            _promptPosValid = false;
             if (response.Row.LineType.ToUpper() == "NOF")
             {
                 ClearItem(false);

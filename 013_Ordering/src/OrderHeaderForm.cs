@@ -550,8 +550,10 @@ namespace Ordering
         private void closedCheckbox_CheckStateChanged(object sender, System.EventArgs e)
         {
             this.IsDirty = true;
-            // Scan is disabled at once, before the save makes the change take effect.
+            // Scan is disabled at once, before the save makes the change take effect; the fields
+            // follow the box at once too.
             this.scanButton.Enabled = !(this.closedCheckbox.Checked);
+            this.poNumberTextbox.Enabled = this.chkTotalUnit.Enabled = this.absCheckBox.Enabled = this.deliveryDateDateTimePicker.Enabled = !this.closedCheckbox.Checked;
         }
 
         private void supplierComboBox_SelectedIndexChanged(object sender, System.EventArgs e)

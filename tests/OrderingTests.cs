@@ -64,13 +64,17 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void WithNoUserSignedOnTheProgramEndsWithCode66()
+        public void StartInstallsUpdatesAndWithNoUserSignedOnEndsWithCode66()
         {
-            string output, registry = Path.Combine(Env.NewProgramData(), "registry");
-            int exit = Env.Run("mono", "\"" + Path.Combine(Env.Root, "013_Ordering", "bin", "Debug", "net48", "Ordering.exe") + "\"", out output,
-                "DISPLAY", ":99", "MONO_REGISTRY_PATH", registry);
+            string output, programData = Env.NewProgramData(), bin = Path.Combine(programData, "Ordering");
+            Directory.CreateDirectory(Path.Combine(bin, "Updates"));
+            foreach (var f in Directory.GetFiles(Path.Combine(Env.Root, "013_Ordering", "bin", "Debug", "net48"))) File.Copy(f, Path.Combine(bin, Path.GetFileName(f)));
+            File.WriteAllText(Path.Combine(bin, "Updates", "Shared.config"), "<configuration><appSettings><add key=\"Server\" value=\"127.0.0.1:8013\" /><add key=\"Updated\" value=\"1\" /></appSettings></configuration>");
+            int exit = Env.Run("mono", "\"" + Path.Combine(bin, "Ordering.exe") + "\"", out output,
+                "DISPLAY", ":99", "MONO_REGISTRY_PATH", Path.Combine(programData, "registry"));
             Assert.Equal(66, exit);
             Assert.Contains("login failed (Ordering/MainForm)", output);
+            Assert.Contains("Updated", File.ReadAllText(Path.Combine(bin, "Shared.config")));
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Web.Services.Protocols;
 using Microsoft.Win32;
 using CydeRex.Biz.Admin;
 using CydeRex.Biz.Item;
@@ -25,54 +26,33 @@ namespace CydeRex.Biz
 
         public static AdminService AdminSvc
         {
-            get
-            {
-                if (_adminSvc == null)
-                {
-                    _adminSvc = new AdminService();
-                    _adminSvc.Url = ServiceUrl("Admin");
-                }
-                return _adminSvc;
-            }
+            get { return Proxy(ref _adminSvc, "Admin"); }
         }
 
         public static ItemService ItemService
         {
-            get
-            {
-                if (_itemService == null)
-                {
-                    _itemService = new ItemService();
-                    _itemService.Url = ServiceUrl("Item");
-                }
-                return _itemService;
-            }
+            get { return Proxy(ref _itemService, "Item"); }
         }
 
         public static ListService ListService
         {
-            get
-            {
-                if (_listService == null)
-                {
-                    _listService = new ListService();
-                    _listService.Url = ServiceUrl("List");
-                }
-                return _listService;
-            }
+            get { return Proxy(ref _listService, "List"); }
         }
 
         public static OrderService OrderService
         {
-            get
+            get { return Proxy(ref _orderService, "Order"); }
+        }
+
+        /// <summary>The cached proxy of the service, created on first use.</summary>
+        private static T Proxy<T>(ref T proxy, string service) where T : SoapHttpClientProtocol, new()
+        {
+            if (proxy == null)
             {
-                if (_orderService == null)
-                {
-                    _orderService = new OrderService();
-                    _orderService.Url = ServiceUrl("Order");
-                }
-                return _orderService;
+                proxy = new T();
+                proxy.Url = ServiceUrl(service);
             }
+            return proxy;
         }
 
         private static string ServiceUrl(string service)

@@ -105,4 +105,5 @@ fi
 wait_port 9012; wait_port 8012; wait_port 9013; wait_port 8013
 # the handheld's screen for Ordering (013): Xvfb display :99
 running xvfb || start_bg xvfb Xvfb :99 -screen 0 800x700x24 -nolisten tcp
+for i in $(seq 1 50); do [ -S /tmp/.X11-unix/X99 ] && break; sleep 0.2; done
 echo "stand-ins up"

@@ -236,7 +236,8 @@ namespace Enterprise.Tests
                 insert into ProductBatchDetail (BatchId, Upc, BatchSpecialPrice) values (7, '0001234567890', 4.99);
                 insert into ProductBatchStore values (7, 1);
                 insert into AllowanceBatchHeader values (1, 5, current_date - 1, current_date + 3, 'Promo deal');
-                insert into AllowanceBatchDetail values (1, '0001234567890', 0.50);");
+                insert into AllowanceBatchDetail values (1, '0001234567890', 0.50);
+                update ProductStore set PosValid = 1 where Upc = '0001234567891';");
             Env.Psql("CydeRexDw", @"insert into product_dim (product_key, upc) values (1, '0001234567890');
                 insert into daily_sales_fact (trans_date_key, product_key, store_key, tlog_file_key, sales_quantity, sales_dollar_amount, cost_dollar_amount, assumed_cost_flag)
                 values (to_char(current_date, 'YYYYMMDD')::int, 1, 1, 1, 3, 14.97, 9, 0), (to_char(current_date - 7, 'YYYYMMDD')::int, 1, 1, 1, 2, 11.98, 6, 0);");
@@ -260,6 +261,8 @@ namespace Enterprise.Tests
                 Ui.Call(f, "promotedSalesButton_Click_1");
                 Ui.Call(f, "dealsButton_Click");
                 Ui.Call(f, "btnBatches_Click");
+                Type(f, "234567");
+                Assert.Equal("", Text(f, "lblDeal"));
             }));
         }
     }

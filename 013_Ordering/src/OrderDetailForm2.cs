@@ -317,9 +317,9 @@ namespace Ordering
         }
 
         /// <summary>
-        /// Adds one case to the quantity shown in casesTextbox, not to the Tag. It runs when the
-        /// same code is scanned twice in a row. The range check and the confirmation prompt follow
-        /// the same rules as ChangeOrderQty.
+        /// Adds one case to the line; once the server accepts it, casesTextbox and its Tag hold
+        /// the new quantity. It runs when the same code is scanned twice in a row. The range
+        /// check and the confirmation prompt follow the same rules as ChangeOrderQty.
         /// </summary>
         private void IncrementOrderQty()
         {
@@ -1258,6 +1258,11 @@ namespace Ordering
                         this.orderItemTypeLabel.ForeColor = SystemColors.WindowText;
                     }
                 }
+                // An item without a cost, deal or next cost change shows none, as ClearItem leaves them.
+                lblCost.Text = "";
+                lblDeal.Text = "";
+                lblNextCostChange.Visible = false;
+                lblNextCostChange.Text = "";
                 // With no item UPC, only order-line data is shown. The UPC label text comes from
                 // the row but its Tag stays null.
                 if (response.Item.Upc == null)
@@ -1288,7 +1293,7 @@ namespace Ordering
                     skuLabel.Tag = response.Row.OrderCd;
                     _priorSku = response.Row.OrderCd;
                     // The unit cost is the case cost divided by the pack size. For example, 12.00
-                    // with a pack of 12 shows "12.00cs / 1.000u". The cost is skipped when it is
+                    // with a pack of 12 shows "12.00cs / 1.000u". The cost is left blank when it is
                     // not positive.
                     if (response.Row.ProductCost > 0)
                         lblCost.Text = string.Format("{0:n2}cs / {1:n3}u", response.Row.ProductCost, response.Row.ProductCost / response.Row.PackageSize);

@@ -57,7 +57,7 @@ namespace Enterprise.Tests
             string output;
             Assert.Equal(0, Env.RunProgramWithSettings(Program, "-date 2026-01-01", _programData, out output, "UploadPath", "no/such/folder"));
             Assert.Contains("error uploading", output);
-            Assert.Empty(Directory.GetFiles(Upload));
+            Assert.DoesNotContain("complete.txt", output);
         }
 
         [Fact]

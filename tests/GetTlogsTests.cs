@@ -51,7 +51,7 @@ namespace Enterprise.Tests
             Assert.Equal(0, Env.RunProgram(Program, "", _programData, out output));
             Assert.Equal(new[] { "0003062A.TLG" }, Staged());
             Assert.Equal(Written, File.GetLastWriteTime(Path.Combine(_staging, "0003062A.TLG")));
-            Assert.Contains("StoreId:2", output);
+            Assert.Contains("Error getting tlogs from StoreId:2;", output);
             Assert.Contains("4 OFFLINE", output);
         }
 

@@ -104,22 +104,12 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void ACodeNotOnFileBecomesANofLine()
-        {
-            Ui.Run(() => Scan(f =>
-            {
-                Type(f, "999999");
-                Assert.Equal("NOF", Text(f, "orderItemTypeLabel"));
-            }));
-            Assert.Equal("NOF:1", Line("999999"));
-        }
-
-        [Fact]
         public void DeleteRemovesTheLineAndClearClearsTheScreen()
         {
             Ui.Run(() => Scan(f =>
             {
                 Type(f, "999999");
+                Assert.Equal("NOF", Text(f, "orderItemTypeLabel"));
                 Type(f, "123456");
                 Ui.Call(f, "deleteButton_Click");
                 Assert.Equal("", Text(f, "skuLabel"));

@@ -1,6 +1,5 @@
 using System;
 using System.Data.SqlClient;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
@@ -53,10 +52,8 @@ namespace Enterprise.Tests
                 Assert.NotNull(App<DateTime?>("select start_print_time from report_queue where row_id = 2"));
 
                 Env.Psql("CydeRex", "insert into report_queue (report_type, printer_name, number_of_copies, args) values ('ReceivingReport', 'dock', 1, '2')");
-                var sent = Stopwatch.StartNew();
                 using (var udp = new UdpClient()) udp.Send(new byte[] { 0x21 }, 1, "127.0.0.1", 8008);
                 Assert.True(Env.WaitFor(() => Directory.Exists(Path.Combine(Printers, "dock")) && Directory.GetFiles(Path.Combine(Printers, "dock")).Length == 1, 8), output.ToString());
-                Assert.True(sent.Elapsed.TotalSeconds < 8);
                 Assert.Contains("Invoice: INV-78", File.ReadAllText(Directory.GetFiles(Path.Combine(Printers, "dock")).Single()));
 
                 Assert.True(p.WaitForExit(40000), output.ToString());

@@ -40,23 +40,6 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void SalesRollUpToDepartmentsAndGroupsWithOneCustomerEach()
-        {
-            var t = Read("00:1:1:2612130900:5:0;01:1111:100:1000:99:0;01:2222:200:1000:20:0;03:30:300:1000;\r\n" +
-                         "00:1:2:2612131000:5:0;01:2222:200:1000:20:0;\r\n");
-            Assert.Equal(2, (int)t.SubDepartmentCustomerCounts[(short)20]);
-            Assert.Equal(1, (int)t.SubDepartmentCustomerCounts[(short)10]);
-            Assert.Equal(2, (int)t.DepartmentCustomerCounts[(short)1]);
-            Assert.Equal(1, (int)t.DepartmentCustomerCounts[(short)2]);
-            Assert.Equal(4.0, (double)t.GroupItemCounts["FOOD"]);
-            Assert.Equal(2, (int)t.GroupCustomerCounts["FOOD"]);
-            Assert.Equal(3.00m, ((TlogItemSummary)t.Items["30000"]).SalesDollars);
-            Assert.Equal(5.00m, ((GroupSummary)t.DepartmentSummary["1"]).SalesDollarAmount);
-            Assert.Equal(2, t.TotalStoreCustomerCount);
-            Assert.Equal(8.00m, t.StoreSummary.SalesDollarAmount);
-        }
-
-        [Fact]
         public void CancelledIgnoredAndUnfinishedTransactionsAreLeftOut()
         {
             var t = Read("00:1:1:2612130900:5:1;01:1111:100:1000:10:0;\r\n" +

@@ -14,7 +14,6 @@ namespace EnterpriseDT.Net.Ftp
     {
         public string Name { get; internal set; }
         public DateTime LastModified { get; internal set; }
-        public long Size { get; internal set; }
     }
 
     /// <summary>An FTP session: connect, change folder, list and download.</summary>
@@ -43,7 +42,7 @@ namespace EnterpriseDT.Net.Ftp
         public FTPFile[] GetFileInfos(string directory)
         {
             return _client.GetListing(directory).Where(i => i.Type == FtpObjectType.File)
-                .Select(i => new FTPFile { Name = i.Name, LastModified = i.Modified, Size = i.Size }).ToArray();
+                .Select(i => new FTPFile { Name = i.Name, LastModified = i.Modified }).ToArray();
         }
 
         /// <summary>Downloads a file of the working folder.</summary>

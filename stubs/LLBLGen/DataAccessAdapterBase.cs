@@ -18,7 +18,6 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
     public abstract class DataAccessAdapterBase : IDisposable
     {
         readonly SqlConnection _cn;
-        SqlTransaction _tx;
 
         protected DataAccessAdapterBase(string connectionString)
         {
@@ -30,24 +29,17 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
             if (_cn.State != ConnectionState.Open) _cn.Open();
         }
 
-        public void CloseConnection()
-        {
-            if (_tx == null) _cn.Close();
-        }
-
-        public void StartTransaction(IsolationLevel isolationLevel, string name)
-        {
-            OpenConnection();
-            _tx = _cn.BeginTransaction(isolationLevel, name);
-        }
-
-        public void Commit() { _tx.Commit(); _tx = null; }
-        public void Rollback() { _tx.Rollback(); _tx = null; }
-
         SqlCommand Command(string sql)
         {
             OpenConnection();
-            return new SqlCommand(sql, _cn, _tx);
+            return new SqlCommand(sql, _cn);
+        }
+
+        /// <summary>Runs the command; a SqlException reaches the caller as ORMQueryExecutionException.</summary>
+        static T Run<T>(SqlCommand cmd, Func<SqlCommand, T> run)
+        {
+            try { return run(cmd); }
+            catch (SqlException ex) { throw new ORMQueryExecutionException("Query failed: " + ex.Message, ex); }
         }
 
         static string Columns(IEntity2 e)
@@ -81,7 +73,7 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
             using (var cmd = Command(""))
             {
                 cmd.CommandText = "select " + Columns(entity) + " from " + entity.TableName + " where " + filter.ToSql(cmd);
-                using (var r = cmd.ExecuteReader())
+                using (var r = Run(cmd, c => c.ExecuteReader()))
                 {
                     if (!r.Read()) return false;
                     Read(entity, r);
@@ -99,7 +91,7 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
                 string order = string.Join(", ", template.Fields.All.Where(f => f.IsPrimaryKey).Select(f => f.Name));
                 cmd.CommandText = "select " + Columns(template) + " from " + template.TableName
                     + (filter == null ? "" : " where " + filter.ToSql(cmd)) + (order == "" ? "" : " order by " + order);
-                using (var r = cmd.ExecuteReader())
+                using (var r = Run(cmd, c => c.ExecuteReader()))
                 {
                     while (r.Read())
                     {
@@ -135,9 +127,9 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
                     if (!ReferenceEquals(identity, null))
                     {
                         cmd.CommandText += "; select scope_identity()";
-                        identity.CurrentValue = Convert.ChangeType(cmd.ExecuteScalar(), identity.DataType);
+                        identity.CurrentValue = Convert.ChangeType(Run(cmd, c => c.ExecuteScalar()), identity.DataType);
                     }
-                    else cmd.ExecuteNonQuery();
+                    else Run(cmd, c => c.ExecuteNonQuery());
                 }
                 else if (changed.Count > 0)
                 {
@@ -145,7 +137,7 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
                     foreach (var f in entity.Fields.All.Where(f => f.IsPrimaryKey)) keys.Add(f == (f.DbValue ?? f.CurrentValue));
                     cmd.CommandText = "update " + entity.TableName + " set " + string.Join(", ", changed.Select((f, n) => f.Name + "=@v" + n))
                         + " where " + keys.ToSql(cmd);
-                    cmd.ExecuteNonQuery();
+                    Run(cmd, c => c.ExecuteNonQuery());
                 }
             }
             foreach (var f in entity.Fields.All) { f.IsChanged = false; f.DbValue = f.CurrentValue; }
@@ -157,7 +149,6 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
 
         public void Dispose()
         {
-            if (_tx != null) _tx.Dispose();
             _cn.Dispose();
         }
     }

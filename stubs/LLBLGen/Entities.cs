@@ -11,7 +11,6 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
         string TableName { get; }
         EntityFields2 Fields { get; }
         bool IsNew { get; set; }
-        bool IsDirty { get; }
     }
 
     /// <summary>A field of an entity: its column, its value as read from the database and now.</summary>
@@ -32,7 +31,6 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
         public object CurrentValue { get; set; }
         public object DbValue { get; set; }
         public bool IsChanged { get; set; }
-        public bool IsNull { get { return CurrentValue == null; } }
 
         public EntityField2 Clone()
         {
@@ -69,7 +67,6 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
 
         public EntityField2 this[int index] { get { return _fields[index]; } }
         public EntityField2 this[string name] { get { return _fields.First(f => f.Name.Equals(name, StringComparison.OrdinalIgnoreCase)); } }
-        public int Count { get { return _fields.Length; } }
         public IEnumerable<EntityField2> All { get { return _fields; } }
     }
 
@@ -88,7 +85,6 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
         public string TableName { get; private set; }
         public EntityFields2 Fields { get; private set; }
         public bool IsNew { get; set; }
-        public bool IsDirty { get { return Fields.All.Any(f => f.IsChanged); } }
 
         protected T GetValue<T>(int index)
         {

@@ -9,7 +9,7 @@ namespace OpenNETCF.Drawing
 {
     public enum ContentAlignment2
     {
-        TopLeft, TopCenter, TopRight, MiddleLeft, MiddleCenter, MiddleRight, BottomLeft, BottomCenter, BottomRight
+        TopCenter, BottomCenter
     }
 }
 
@@ -22,13 +22,11 @@ namespace OpenNETCF.Windows.Forms
     {
         public new ContentAlignment2 ImageAlign
         {
-            get { return (ContentAlignment2)Enum.Parse(typeof(ContentAlignment2), base.ImageAlign.ToString()); }
             set { base.ImageAlign = (ContentAlignment)Enum.Parse(typeof(ContentAlignment), value.ToString()); }
         }
 
         public new ContentAlignment2 TextAlign
         {
-            get { return (ContentAlignment2)Enum.Parse(typeof(ContentAlignment2), base.TextAlign.ToString()); }
             set { base.TextAlign = (ContentAlignment)Enum.Parse(typeof(ContentAlignment), value.ToString()); }
         }
     }

@@ -6,7 +6,7 @@ using System.IO.Compression;
 
 namespace Rebex.IO
 {
-    public enum TraversalMode { Recursive, NonRecursive, MatchFilesShallow, MatchFilesDeep }
+    public enum TraversalMode { NonRecursive }
 }
 
 namespace Rebex.IO.Compression

@@ -286,8 +286,6 @@ public sealed class TdsSession
                     }
                     w.EnvChange((byte)(request == 7 ? 9 : 10), TdsWriter.BVarByte(Array.Empty<byte>()), TdsWriter.BVarByte(BitConverter.GetBytes(_txId)));
                     break;
-                case 9: // save
-                    break;
                 default:
                     throw new InvalidDataException($"transaction manager request {request} is not supported");
             }

@@ -131,7 +131,7 @@ public sealed class Translator
     static readonly HashSet<string> AlwaysStarts = new(StringComparer.OrdinalIgnoreCase)
         { "declare", "exec", "execute", "truncate", "alter", "create", "drop", "print", "use", "begin", "commit", "rollback" };
     static readonly HashSet<string> QueryStarts = new(StringComparer.OrdinalIgnoreCase)
-        { "select", "insert", "update", "delete", "with", "set", "merge" };
+        { "select", "insert", "update", "delete", "with", "set" };
     static readonly HashSet<string> Prefixes = new(StringComparer.OrdinalIgnoreCase)
         { "declare", "set", "truncate", "exec", "execute", "print", "use", "drop" };
 
@@ -388,16 +388,7 @@ public sealed class Translator
                 var type = args[0];
                 var expr = Functions(args[1]);
                 string style = args.Count > 2 ? args[2][0].Text : null;
-                string format = style switch
-                {
-                    "120" or "20" => "YYYY-MM-DD HH24:MI:SS",
-                    "121" or "21" => "YYYY-MM-DD HH24:MI:SS.MS",
-                    "23" => "YYYY-MM-DD",
-                    "112" => "YYYYMMDD",
-                    "101" => "MM/DD/YYYY",
-                    "108" => "HH24:MI:SS",
-                    _ => null,
-                };
+                string format = style == "120" ? "YYYY-MM-DD HH24:MI:SS" : null;
                 if (format != null)
                 {
                     r.Add(new Tok(K.Ident, "to_char"));

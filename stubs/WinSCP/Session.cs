@@ -15,7 +15,6 @@ namespace WinSCP
     {
         public Protocol Protocol { get; set; }
         public string HostName { get; set; }
-        public int PortNumber { get; set; }
         public string UserName { get; set; }
         public string Password { get; set; }
         /// <summary>The server's host key as WinSCP writes it, e.g. "ssh-ed25519 255 SHA256:base64".</summary>
@@ -54,13 +53,13 @@ namespace WinSCP
         {
             if (options.Protocol == Protocol.Ftp)
             {
-                _ftp = new FtpClient(options.HostName, options.UserName, options.Password, options.PortNumber == 0 ? 21 : options.PortNumber);
+                _ftp = new FtpClient(options.HostName, options.UserName, options.Password);
                 _ftp.Connect();
                 return;
             }
             if (string.IsNullOrEmpty(options.SshHostKeyFingerprint) && !options.GiveUpSecurityAndAcceptAnySshHostKey)
                 throw new ArgumentException("SessionOptions.SshHostKeyFingerprint or SessionOptions.GiveUpSecurityAndAcceptAnySshHostKey must be set");
-            _sftp = new SftpClient(options.HostName, options.PortNumber == 0 ? 22 : options.PortNumber, options.UserName, options.Password);
+            _sftp = new SftpClient(options.HostName, options.UserName, options.Password);
             _sftp.HostKeyReceived += (sender, e) =>
             {
                 if (options.GiveUpSecurityAndAcceptAnySshHostKey) return;

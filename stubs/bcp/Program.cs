@@ -2,7 +2,7 @@
 // on PATH. It does what ExportRosie (006) and DwLoad (009) ask of bcp, through SqlClient:
 //   bcp "<query>" queryout <file> -c -t <sep> -S <server> -U <login> -P <password>
 //   bcp <catalog>..<table> in <file> -c -t <sep> -S <server> -U <login> -P <password>
-// Character format: fields end with -t (default tab), rows with -r (default \r\n); NULL is an
+// Character format: fields end with -t (default tab), rows with \r\n; NULL is an
 // empty field and an empty string a single NUL. Exit code 0, or 1 with SQL Server's message.
 using System;
 using System.Collections.Generic;
@@ -21,14 +21,14 @@ namespace Bcp
         {
             if (args.Length < 3)
             {
-                Console.WriteLine("usage: bcp {dbtable | query} {in | out | queryout} datafile -c [-t field_term] [-r row_term] -S server -U login -P password");
+                Console.WriteLine("usage: bcp {dbtable | query} {in | queryout} datafile -c [-t field_term] -S server -U login -P password");
                 return 1;
             }
             var options = new Dictionary<string, string>();
             for (int i = 3; i < args.Length; i++)
                 if (args[i].StartsWith("-"))
                     options[args[i].Substring(1)] = i + 1 < args.Length && !args[i + 1].StartsWith("-") ? args[++i] : "";
-            string field = Unescape(Option(options, "t", "\t")), row = Unescape(Option(options, "r", "\r\n"));
+            string field = Unescape(Option(options, "t", "\t")), row = "\r\n";
             var cb = new SqlConnectionStringBuilder
             {
                 DataSource = Option(options, "S", "127.0.0.1"),
@@ -45,9 +45,7 @@ namespace Bcp
                 switch (args[1].ToLowerInvariant())
                 {
                     case "queryout":
-                    case "out":
-                        string query = args[1].Equals("out", StringComparison.OrdinalIgnoreCase) ? "select * from " + args[0] : args[0];
-                        rows = Out(cb, query, args[2], field, row);
+                        rows = Out(cb, args[0], args[2], field, row);
                         break;
                     case "in":
                         rows = In(cb, args[0], args[2], field, row);
@@ -58,13 +56,11 @@ namespace Bcp
                 }
                 Console.WriteLine();
                 Console.WriteLine("{0} rows copied.", rows);
-                Console.WriteLine("Network packet size (bytes): 4096");
                 Console.WriteLine("Clock Time (ms.) Total     : {0}", sw.ElapsedMilliseconds);
                 return 0;
             }
             catch (SqlException ex)
             {
-                Console.WriteLine("SQLState = S0002, NativeError = {0}", ex.Number);
                 Console.WriteLine("Error = [Microsoft][SQL Server]{0}", ex.Message);
                 return 1;
             }

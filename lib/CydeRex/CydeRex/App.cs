@@ -23,16 +23,13 @@ namespace CydeRex
         {
             var app = new App();
             app.EntryAssemblyName = entryAssembly.GetName().Name;
-            app.Console = console;
             app.Directories = new AppDirectories(baseDirectory ?? PathUtils.GetCommonAppDataPath());
             string instanceType = ConfigurationManager.AppSettings["instanceType"];
             app.InstanceType = string.IsNullOrEmpty(instanceType) ? InstanceType.Store : (InstanceType)Enum.Parse(typeof(InstanceType), instanceType, true);
-            if (Instance != null) app.Connection = Instance.Connection;
             Instance = app;
         }
 
         public string EntryAssemblyName { get; private set; }
-        public bool Console { get; private set; }
         public InstanceType InstanceType { get; private set; }
         public AppDirectories Directories { get; private set; }
         public Connection Connection { get; set; }

@@ -12,7 +12,7 @@ namespace CydeRex
 
         public static void Handle(Exception ex, object context = null)
         {
-            _log.Error(ex, context == null ? "Unhandled exception" : string.Format("Unhandled exception ({0})", context));
+            _log.Error(ex, "Unhandled exception");
         }
     }
 }

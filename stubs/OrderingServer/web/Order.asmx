@@ -1,1 +1,2 @@
+<%-- stubs/OrderingServer: the Order service of the ordering web services stand-in (see OrderingServer.csproj). --%>
 <%@ WebService Language="C#" Class="OrderingServer.Order" %>

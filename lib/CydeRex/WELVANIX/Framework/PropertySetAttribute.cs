@@ -17,12 +17,10 @@ namespace WELVANIX.Framework
     public enum PropertySetScope
     {
         System,
-        User,
     }
 
     public enum PropertySetStorageType
     {
         Serialize,
-        Columns,
     }
 }

@@ -4,14 +4,5 @@ namespace CydeRex.Biz.Poco
     public class StoreConfigPoco
     {
         public short StoreId { get; set; }
-        public string StoreName { get; set; }
-        public string SoftwareVersion { get; set; }
-        public string ItemStatus { get; set; }
-        public string ConnectString { get; set; }
-        public string IbmPosIpAddr { get; set; }
-        public string IbmPosFtpUid { get; set; }
-        public string IbmPosFtpPwd { get; set; }
-        public string IbmPosFtpTlogPath { get; set; }
-        public string IbmPosFtpTlogFilespec { get; set; }
     }
 }

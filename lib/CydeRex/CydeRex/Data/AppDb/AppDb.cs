@@ -4,22 +4,15 @@ using System.Data.SqlClient;
 namespace CydeRex.Data.AppDb
 {
     /// <summary>
-    /// The app database's tables, on one connection (opened here when it is not yet open).
-    /// ApplicationName names the program in what it writes (audit rows). Its commands run in
-    /// transaction when one is given, without a time limit when noTimeout is set, else with the
-    /// connection's; ownsConnection closes the connection with it.
+    /// The app database's tables, on one connection (opened here when it is not yet open and
+    /// closed with it). ApplicationName names the program in what it writes (audit rows).
     /// </summary>
     public class AppDb : IDisposable
     {
-        readonly bool _ownsConnection;
-
         public AppDb(SqlConnection cn, string applicationName = null, SqlTransaction transaction = null, bool noTimeout = false, bool ownsConnection = true)
         {
             Cn = cn;
             ApplicationName = applicationName;
-            Transaction = transaction;
-            CommandTimeout = noTimeout ? 0 : (int?)null;
-            _ownsConnection = ownsConnection;
             if (Cn.State != System.Data.ConnectionState.Open) Cn.Open();
             SystemPropertySet = new SystemPropertySetTable(this);
             Product = new ProductTable(this);
@@ -31,8 +24,6 @@ namespace CydeRex.Data.AppDb
         }
 
         public SqlConnection Cn { get; private set; }
-        public SqlTransaction Transaction { get; private set; }
-        public int? CommandTimeout { get; private set; }
         public string ApplicationName { get; private set; }
         public AuditTable Audit { get; private set; }
         public ProductBatchDetailTable ProductBatchDetail { get; private set; }
@@ -44,7 +35,7 @@ namespace CydeRex.Data.AppDb
 
         public void Dispose()
         {
-            if (_ownsConnection) Cn.Dispose();
+            Cn.Dispose();
         }
     }
 }

@@ -2,12 +2,11 @@ using System;
 
 namespace CydeRex.Data.AppDb
 {
-    public enum AuditType { DataFix, Batch, Product }
+    public enum AuditType { DataFix }
 
     /// <summary>A row of Audit: a change or a finding, who made it and where.</summary>
     public class Audit
     {
-        public int AuditId { get; set; }
         public DateTime AuditTime { get; set; }
         public AuditType AuditType { get; set; }
         public string AuditAction { get; set; }

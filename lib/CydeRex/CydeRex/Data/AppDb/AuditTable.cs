@@ -23,7 +23,7 @@ namespace CydeRex.Data.AppDb
                 {
                     audit.AuditTime, Type = audit.AuditType.ToString(), audit.AuditAction, audit.Key1, audit.RowDescr, audit.AppUser,
                     audit.ColName, audit.NewVal, audit.OldVal, audit.HostName, audit.ApplicationName, audit.StoreId,
-                }, _db.Transaction, _db.CommandTimeout);
+                });
         }
     }
 }

@@ -4,10 +4,6 @@ namespace CydeRex.Data.AppDb
     public class Product
     {
         public string Upc { get; set; }
-        public int? BrandId { get; set; }
-        public string BrandItemDescription { get; set; }
         public short? DepartmentId { get; set; }
-        public string ProductStatus { get; set; }
-        public string ProductType { get; set; }
     }
 }

@@ -15,7 +15,7 @@ namespace CydeRex.Data.AppDb
         /// <summary>The product of that UPC, or null.</summary>
         public Product Get(string upc)
         {
-            return _db.Cn.Query<Product>("select Upc, BrandId, BrandItemDescription, DepartmentId, ProductStatus, ProductType from Product where Upc=@upc", new { upc }).SingleOrDefault();
+            return _db.Cn.Query<Product>("select Upc, DepartmentId from Product where Upc=@upc", new { upc }).SingleOrDefault();
         }
     }
 }

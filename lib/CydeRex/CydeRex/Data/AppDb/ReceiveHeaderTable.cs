@@ -25,7 +25,7 @@ namespace CydeRex.Data.AppDb
                 left join Supplier s on s.SupplierId = h.SupplierId
                 left join Product p on p.Upc = d.Upc
                 where h.ReceiveId = @receiveId and h.StoreId = @storeId
-                order by d.LineNumber", new { receiveId, storeId }, _db.Transaction, _db.CommandTimeout));
+                order by d.LineNumber", new { receiveId, storeId }));
             ds.Tables.Add(table);
             return ds;
         }

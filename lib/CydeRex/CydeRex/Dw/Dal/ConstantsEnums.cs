@@ -1,6 +1,6 @@
 namespace CydeRex.Dw.Dal
 {
-    public enum StoreDimFieldIndex { StoreKey, StoreId, StoreName, TlogSalesDateOffset }
+    public enum StoreDimFieldIndex { StoreKey, TlogSalesDateOffset }
     public enum DateDimFieldIndex { DateKey, CalendarDate }
     public enum TlogHistoryFieldIndex
     {

@@ -9,18 +9,18 @@ namespace CydeRex.Shared.Dal
 
     public enum ProductFieldIndex
     {
-        Upc, BrandId, BrandItemDescription, ProductSize, ProductUom, DepartmentId, ProductStatus, ProductType, SectionId,
+        Upc, BrandId, BrandItemDescription, ProductSize, ProductUom, DepartmentId, ProductType, SectionId,
     }
 
     public enum ProductTypeFieldIndex { ProductType, ProductTypeDescription, IncludeInSales }
 
-    public enum PosQueueHeaderFieldIndex { HeaderKey, CreateTime, Source, LoginName, Workstation, Application, ProcessStartTime, ProcessStopTime }
+    public enum PosQueueHeaderFieldIndex { HeaderKey, Source, LoginName, ProcessStartTime, ProcessStopTime }
 
     public enum PosQueueItemFieldIndex { PosQueueItemKey, HeaderKey, Upc, BatchId, ProcessStartTime, ProcessStopTime, ProcessStatus, Successful }
 
     public enum ProductPriceFieldIndex { PriceType, StoreId, Upc, PriceMethod, DealQty, Price, DealPrice, MultiPriceGroup, AuditSource }
 
-    public enum ProductStoreFieldIndex { Upc, StoreId, PosValid, TaxA, TaxF, FoodStamp, Wic, WicCvv, CouponUpc, AuditSource }
+    public enum ProductStoreFieldIndex { Upc, StoreId, PosValid, TaxA, TaxF, FoodStamp, Wic, CouponUpc, AuditSource }
 
     public enum Register4680FieldIndex { Upc, StoreId, WeightPriceRequired, Discountable, LinkCode, UserData1, UserData2, AuditSource }
 

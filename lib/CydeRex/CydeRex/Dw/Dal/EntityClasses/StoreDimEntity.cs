@@ -8,8 +8,6 @@ namespace CydeRex.Dw.Dal.EntityClasses
         static readonly EntityField2[] _fields =
         {
             new EntityField2("store_key", typeof(short), true),
-            new EntityField2("store_id", typeof(short)),
-            new EntityField2("store_name", typeof(string)),
             new EntityField2("tlog_sales_date_offset", typeof(short)),
         };
 
@@ -23,8 +21,6 @@ namespace CydeRex.Dw.Dal.EntityClasses
         }
 
         public short StoreKey { get { return GetValue<short>((int)StoreDimFieldIndex.StoreKey); } set { SetValue((int)StoreDimFieldIndex.StoreKey, value); } }
-        public short StoreId { get { return GetValue<short>((int)StoreDimFieldIndex.StoreId); } set { SetValue((int)StoreDimFieldIndex.StoreId, value); } }
-        public string StoreName { get { return GetValue<string>((int)StoreDimFieldIndex.StoreName); } set { SetValue((int)StoreDimFieldIndex.StoreName, value); } }
         public short TlogSalesDateOffset { get { return GetValue<short>((int)StoreDimFieldIndex.TlogSalesDateOffset); } set { SetValue((int)StoreDimFieldIndex.TlogSalesDateOffset, value); } }
     }
 }

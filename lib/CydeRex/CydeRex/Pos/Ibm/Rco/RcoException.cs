@@ -7,9 +7,6 @@ namespace CydeRex.Pos.Ibm.Rco
     {
         public RcoException(string message, int code) : base(message)
         {
-            Code = code;
         }
-
-        public int Code { get; private set; }
     }
 }

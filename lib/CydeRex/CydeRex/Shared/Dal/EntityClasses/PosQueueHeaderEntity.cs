@@ -10,11 +10,8 @@ namespace CydeRex.Shared.Dal.EntityClasses
         static readonly EntityField2[] _fields =
         {
             new EntityField2("HeaderKey", typeof(int), true, true),
-            new EntityField2("CreateTime", typeof(DateTime)),
             new EntityField2("Source", typeof(string)),
             new EntityField2("LoginName", typeof(string)),
-            new EntityField2("Workstation", typeof(string)),
-            new EntityField2("Application", typeof(string)),
             new EntityField2("ProcessStartTime", typeof(DateTime)),
             new EntityField2("ProcessStopTime", typeof(DateTime)),
         };
@@ -24,11 +21,8 @@ namespace CydeRex.Shared.Dal.EntityClasses
         }
 
         public int HeaderKey { get { return GetValue<int>((int)PosQueueHeaderFieldIndex.HeaderKey); } set { SetValue((int)PosQueueHeaderFieldIndex.HeaderKey, value); } }
-        public DateTime CreateTime { get { return GetValue<DateTime>((int)PosQueueHeaderFieldIndex.CreateTime); } set { SetValue((int)PosQueueHeaderFieldIndex.CreateTime, value); } }
         public string Source { get { return GetValue<string>((int)PosQueueHeaderFieldIndex.Source); } set { SetValue((int)PosQueueHeaderFieldIndex.Source, value); } }
         public string LoginName { get { return GetValue<string>((int)PosQueueHeaderFieldIndex.LoginName); } set { SetValue((int)PosQueueHeaderFieldIndex.LoginName, value); } }
-        public string Workstation { get { return GetValue<string>((int)PosQueueHeaderFieldIndex.Workstation); } set { SetValue((int)PosQueueHeaderFieldIndex.Workstation, value); } }
-        public string Application { get { return GetValue<string>((int)PosQueueHeaderFieldIndex.Application); } set { SetValue((int)PosQueueHeaderFieldIndex.Application, value); } }
         public DateTime ProcessStartTime { get { return GetValue<DateTime>((int)PosQueueHeaderFieldIndex.ProcessStartTime); } set { SetValue((int)PosQueueHeaderFieldIndex.ProcessStartTime, value); } }
         public DateTime ProcessStopTime { get { return GetValue<DateTime>((int)PosQueueHeaderFieldIndex.ProcessStopTime); } set { SetValue((int)PosQueueHeaderFieldIndex.ProcessStopTime, value); } }
 

@@ -14,7 +14,6 @@ namespace CydeRex.Shared.Dal.EntityClasses
             new EntityField2("ProductSize", typeof(decimal)),
             new EntityField2("ProductUom", typeof(string)),
             new EntityField2("DepartmentId", typeof(short)),
-            new EntityField2("ProductStatus", typeof(string)),
             new EntityField2("ProductType", typeof(string)),
             new EntityField2("SectionId", typeof(int)),
         };
@@ -31,7 +30,6 @@ namespace CydeRex.Shared.Dal.EntityClasses
         public string Upc { get { return GetValue<string>((int)ProductFieldIndex.Upc); } set { SetValue((int)ProductFieldIndex.Upc, value); } }
         public string BrandItemDescription { get { return GetValue<string>((int)ProductFieldIndex.BrandItemDescription); } set { SetValue((int)ProductFieldIndex.BrandItemDescription, value); } }
         public short DepartmentId { get { return GetValue<short>((int)ProductFieldIndex.DepartmentId); } set { SetValue((int)ProductFieldIndex.DepartmentId, value); } }
-        public string ProductStatus { get { return GetValue<string>((int)ProductFieldIndex.ProductStatus); } set { SetValue((int)ProductFieldIndex.ProductStatus, value); } }
         public string ProductType { get { return GetValue<string>((int)ProductFieldIndex.ProductType); } set { SetValue((int)ProductFieldIndex.ProductType, value); } }
 
         /// <summary>The product's prices, register records and store rows (of every store), when fetched with it.</summary>

@@ -15,7 +15,6 @@ namespace CydeRex.Shared.Dal.EntityClasses
             new EntityField2("TaxF", typeof(bool)),
             new EntityField2("FoodStamp", typeof(bool)),
             new EntityField2("Wic", typeof(bool)),
-            new EntityField2("WicCvv", typeof(bool)),
             new EntityField2("CouponUpc", typeof(string)),
             new EntityField2("AuditSource", typeof(string)),
         };
@@ -31,7 +30,6 @@ namespace CydeRex.Shared.Dal.EntityClasses
         public bool TaxF { get { return GetValue<bool>((int)ProductStoreFieldIndex.TaxF); } set { SetValue((int)ProductStoreFieldIndex.TaxF, value); } }
         public bool FoodStamp { get { return GetValue<bool>((int)ProductStoreFieldIndex.FoodStamp); } set { SetValue((int)ProductStoreFieldIndex.FoodStamp, value); } }
         public bool Wic { get { return GetValue<bool>((int)ProductStoreFieldIndex.Wic); } set { SetValue((int)ProductStoreFieldIndex.Wic, value); } }
-        public bool WicCvv { get { return GetValue<bool>((int)ProductStoreFieldIndex.WicCvv); } set { SetValue((int)ProductStoreFieldIndex.WicCvv, value); } }
         public string CouponUpc { get { return GetValue<string>((int)ProductStoreFieldIndex.CouponUpc); } set { SetValue((int)ProductStoreFieldIndex.CouponUpc, value); } }
         public string AuditSource { get { return GetValue<string>((int)ProductStoreFieldIndex.AuditSource); } set { SetValue((int)ProductStoreFieldIndex.AuditSource, value); } }
     }

@@ -32,12 +32,13 @@ namespace Enterprise.Tests
                 insert into ProductStore (Upc, StoreId) values ('0000000001111', 1);
                 insert into Register4680 (Upc, StoreId) values ('0000000001111', 1);
                 insert into ProductPrice (Upc, StoreId, PriceType, Price) values ('0000000001111', 1, 'N', 1.99);");
-            Env.Psql("CydeRexDw", string.Format(@"insert into tlog_history (tlog_file_key, file_name, calendar_year, tlog_date_key, store_key) values (5, '0001001A.TLG', 2026, {0}, 1);
+            Env.Psql("CydeRexDw", string.Format(@"insert into tlog_history (tlog_file_key, file_name, calendar_year, tlog_date_key, store_key) values
+                    (5, '0001001A.TLG', 2026, {0}, 1), (6, '0001001B.TLG', 2026, {0}, 1);
                 insert into daily_department_sales values (5, 1, 1, 12.50, 3, 7);
-                insert into daily_total_store_counts values ({0}, 1, 5, 3, 7);", day.ToString("yyyyMMdd")));
+                insert into daily_total_store_counts values ({0}, 1, 5, 3, 7), ({0}, 1, 6, 0, 0);", day.ToString("yyyyMMdd")));
 
             string output;
-            Assert.Equal(0, Env.RunProgram(Program, "-date " + day.ToString("yyyy-MM-dd"), _programData, out output));
+            Assert.Equal(0, Env.RunProgramWithSettings(Program, "-date " + day.ToString("yyyy-MM-dd"), _programData, out output, "FtpProtocol", "FTP"));
 
             Assert.True(File.Exists(Path.Combine(Upload, "complete.txt")));
             using (var zip = ZipFile.OpenRead(Directory.GetFiles(Upload, "*.zip").Single()))
@@ -55,9 +56,10 @@ namespace Enterprise.Tests
         public void FailedUploadSendsNoMarker()
         {
             string output;
-            Assert.Equal(0, Env.RunProgramWithSettings(Program, "-date 2026-01-01", _programData, out output, "UploadPath", "no/such/folder"));
+            Assert.Equal(-1, (int)(sbyte)Env.RunProgramWithSettings(Program, "-date 2026-01-01", _programData, out output, "UploadPath", "no/such/folder"));
             Assert.Contains("error uploading", output);
             Assert.DoesNotContain("complete.txt", output);
+            Assert.Empty(Directory.GetFiles("/var/tmp/CydeRex/cytavio", "*.zip"));
         }
 
         [Fact]

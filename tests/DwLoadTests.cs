@@ -15,7 +15,7 @@ namespace Enterprise.Tests
         public DwLoadTests()
         {
             Env.ResetDb();
-            _loadPath = Path.Combine(_programData, "dwload");
+            _loadPath = Path.Combine(_programData, "dw load");
             Env.Psql("CydeRexDw", "update dw_param set param_value = '" + _loadPath + "' where param_name = 'load_path'");
             Env.Psql("CydeRex", @"insert into MajorDepartment values (1, 'Grocery', 'DRY'), (2, 'Produce', 'FRESH');
                 insert into Department values (10, 'Canned', 1, null), (20, 'Fruit', 2, '0000000020000');

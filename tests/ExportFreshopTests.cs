@@ -12,6 +12,14 @@ namespace Enterprise.Tests
         const string Upload = "/home/freshop";
         readonly string _programData = Env.NewProgramData();
 
+        /// <summary>The SFTP stand-in's host key, as ssh-keygen prints it ("SHA256:...").</summary>
+        static string HostKey()
+        {
+            string output;
+            Env.Run("ssh-keygen", "-lf /etc/ssh/ssh_host_ed25519_key.pub", out output);
+            return output.Split(' ')[1];
+        }
+
         public ExportFreshopTests()
         {
             Env.ResetDb();
@@ -43,13 +51,13 @@ namespace Enterprise.Tests
                     (to_char(current_date - 3, 'YYYYMMDD')::int, 1, 1, 2, 1, 2.09, 0, 0)");
 
             string output;
-            Assert.Equal(0, Env.RunProgram(Program, "", _programData, out output));
+            Assert.Equal(0, Env.RunProgramWithSettings(Program, "", _programData, out output, "SshHostKeyFingerprint", HostKey()));
 
             string price = Directory.GetFiles(Upload, "Freshop_Price_000002_*.txt").Single();
             Assert.Equal(new[]
             {
-                "2|0000000001111|Acme|Beans Red|15.500|OZ|1|0|0|1.99|1|6.00|0.05|10|Canned|1|Grocery",
-                "2|0000000002222|Bulk|Rice|2.000|LB|0|0|0|3.00|2|2.00|0.00|10|Canned|1|Grocery",
+                "2|0000000001111|Acme|Beans Red|15.500|OZ|1|0|0|1.99|1|6.00|0.05|10|Canned|1|Grocery|0|0",
+                "2|0000000002222|Bulk|Rice|2.000|LB|0|0|0|3.00|2|2.00|0.00|10|Canned|1|Grocery|0|0",
             }, File.ReadAllLines(price).OrderBy(l => l).ToArray());
             string ad = Directory.GetFiles(Upload, "Freshop_Ad_000002_*.txt").Single();
             Assert.Equal(string.Format("2|7|Week~1|{0:yyyy-MM-dd}|{1:yyyy-MM-dd}|0000000001111|1|1.49|3|[AD]Weekly", DateTime.Today.AddDays(-1), DateTime.Today.AddDays(5)),
@@ -60,11 +68,13 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void MissingFtpHostStopsWithTheConfigFile()
+        public void MissingFtpHostOrAnUnknownHostKeyStopsTheRun()
         {
             string output;
             Assert.Equal(-1, (int)(sbyte)Env.RunProgramWithSettings(Program, "", _programData, out output, "FtpHost", ""));
             Assert.Contains("'FtpHost' not set in ExportFreshop.exe.config", output);
+            Assert.Equal(-1, (int)(sbyte)Env.RunProgramWithSettings(Program, "", _programData, out output, "SshHostKeyFingerprint", "SHA256:" + new string('A', 43)));
+            Assert.Empty(Directory.GetFiles(Upload, "Freshop_*"));
         }
 
         [Fact]

@@ -26,13 +26,18 @@ namespace Enterprise.Tests
         public void FeedKeepsTheSuppliersRecordsOfEverySectionAndMovesTheOriginal()
         {
             var lines = Section("ADDRPLCATCLS", "category")
+                .Concat(Section("", "as is"))
                 .Concat(Section("ADDRPLITEM", Record(31, "05"), Record(31, "09"), "*DATA note"))
                 .Concat(Section("ADDRPLFCOST", Record(21, "09")))
                 .Concat(Section("LOAD  FPRICE", Record(62, "07"), Record(62, "08")))
                 .Concat(new[] { "*TRAILER", "end" }).ToArray();
             using (var zip = ZipFile.Open(Path.Combine(Root, "inbound", "feed.zip"), ZipArchiveMode.Create))
-            using (var w = new StreamWriter(zip.CreateEntry("HOSTFEED.DAT").Open()))
-                foreach (var l in lines) w.WriteLine(l);
+            {
+                using (var w = new StreamWriter(zip.CreateEntry("HOSTFEED.DAT").Open()))
+                    foreach (var l in lines) w.WriteLine(l);
+                using (var w = new StreamWriter(zip.CreateEntry("HOSTFEED2.DAT").Open()))
+                    w.Write(string.Join("\n", Section("ADDRPLITEM", Record(31, "07")).Concat(new[] { "*TRAILER", "end", "" })));
+            }
             File.WriteAllText(Path.Combine(Root, "original", "feed.zip"), "yesterday's");
 
             string output;
@@ -40,8 +45,12 @@ namespace Enterprise.Tests
 
             string[] kept;
             using (var zip = ZipFile.OpenRead(Path.Combine(Root, "filtered", "feed.zip")))
+            {
                 kept = new StreamReader(zip.GetEntry("HOSTFEED.DAT").Open()).ReadToEnd().TrimEnd().Split('\n').Select(l => l.TrimEnd('\r')).ToArray();
-            Assert.Equal(Section("ADDRPLCATCLS", "category").Concat(Section("ADDRPLITEM", Record(31, "05"), "*DATA note"))
+                Assert.Contains(Record(31, "07"), new StreamReader(zip.GetEntry("HOSTFEED2.DAT").Open()).ReadToEnd());
+            }
+            Assert.Equal(new[] { "feed.zip" }, Directory.GetFiles(Path.Combine(Root, "filtered")).Select(Path.GetFileName));
+            Assert.Equal(Section("ADDRPLCATCLS", "category").Concat(Section("", "as is")).Concat(Section("ADDRPLITEM", Record(31, "05"), "*DATA note"))
                 .Concat(Section("LOAD  FPRICE", Record(62, "07"))).Concat(new[] { "*TRAILER", "end" }).ToArray(), kept);
             Assert.True(File.Exists(Path.Combine(Root, "original", "feed.zip.1")));
             Assert.Empty(Directory.GetFiles(Path.Combine(Root, "inbound")));

@@ -26,7 +26,8 @@ namespace Enterprise.Tests
                 insert into Product (Upc, BrandItemDescription) values ('0000000001111', 'Beans'), ('0000000002222', 'Rice');
                 insert into ReceiveHeader (StoreId, SupplierId, InvoiceNumber, ReceiveDate) values (1, 5, 'INV-77', '2026-12-12'), (1, 5, 'INV-78', '2026-12-13');
                 insert into ReceiveDetail values (1, 1, '0000000001111', 12, 0.8000), (1, 2, '0000000002222', 6, 1.2500), (2, 1, '0000000002222', 1, 1.2500);
-                insert into report_queue (report_type, printer_name, number_of_copies, args) values ('ReceivingReport', 'office', 2, '1'), ('ReceivingReport', 'dock', 1, '99');");
+                insert into report_queue (report_type, printer_name, number_of_copies, args) values ('ReceivingReport', 'office', 2, '1'), ('ReceivingReport', 'dock', 1, '99'),
+                    ('ReceivingReport', 'dock', 1, 'INV-77');");
         }
 
         static T App<T>(string sql)
@@ -41,7 +42,7 @@ namespace Enterprise.Tests
             var output = new StringBuilder();
             using (var p = Env.StartProgram(Program, _programData, output))
             {
-                Assert.True(Env.WaitFor(() => App<int>("select count(*) from report_queue where end_print_time is not null") == 2, 30), output.ToString());
+                Assert.True(Env.WaitFor(() => App<int>("select count(*) from report_queue where end_print_time is not null") == 3, 30), output.ToString());
                 var office = Directory.GetFiles(Path.Combine(Printers, "office"));
                 Assert.Equal(2, office.Length);
                 string page = File.ReadAllText(office[0]);

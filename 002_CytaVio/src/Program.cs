@@ -146,8 +146,8 @@ namespace CytaVio
 
         static bool AlreadyExportedToday(DirectoryInfo dirInfo)
         {
-            // Zips are never deleted locally, so the newest one records the last successful
-            // export. An empty directory means not yet exported.
+            // A zip is deleted locally only when its upload fails, so the newest one records the
+            // last successful export. An empty directory means not yet exported.
             var fi = dirInfo.GetFileSystemInfos("*.zip").OrderByDescending(x => x.LastWriteTime).FirstOrDefault();
             if (fi == null)
                 return false;
@@ -662,7 +662,7 @@ select
 	,d.calendar_date
 	,sum(t.customer_count)
 	,sum(t.item_count)
-	,sum(cte.sales_dollar_amount)
+	,max(cte.sales_dollar_amount)
 from 
 	daily_total_store_counts t
 inner join tlog_history th on
@@ -864,9 +864,10 @@ group by
                     sessionOptions.Protocol = Protocol.Ftp;
                     break;
             }
-            // Enum.Parse is case-sensitive and throws for a name that is not in Protocol. Its
-            // result is the protocol the session uses.
-            sessionOptions.Protocol = (Protocol)Enum.Parse(typeof(Protocol), ConfigurationManager.AppSettings["FtpProtocol"]); // throws error if not found
+            // A name that is in Protocol, in any case, gives the protocol the session uses; for
+            // any other name the switch's choice stands.
+            if (Enum.TryParse(ConfigurationManager.AppSettings["FtpProtocol"], true, out Protocol protocol))
+                sessionOptions.Protocol = protocol;
 
             if (sessionOptions.Protocol == Protocol.Sftp)
             {
@@ -901,9 +902,11 @@ group by
                     _log.Error($"error uploading {fi.FullName}");
                     for (int i = 0; i < transferResult.Failures.Count; i++)
                         _log.Error($"{transferResult.Failures[i].Message}");
-                    // When the archive upload fails, the method returns without sending
-                    // complete.txt. The receiver never sees a marker for a partial archive.
-                    return;
+                    // When the archive upload fails, complete.txt is not sent, so the receiver
+                    // never sees a marker for a partial archive. The zip is deleted, as it records
+                    // no successful export, and the run fails.
+                    fi.Delete();
+                    throw new Exception($"error uploading {fi.FullName}");
                 }
 
                 // create, upload and delete the 'complete' file
@@ -923,6 +926,8 @@ group by
                     // The finally block removes it if it is still there.
                     TransferOperationResult completeResult = session.PutFiles(fiComplete.FullName, uploadTo, true, null);
                     _log.Debug($"results: {completeResult.IsSuccess}");
+                    if (!completeResult.IsSuccess)
+                        throw new Exception($"error uploading {fiComplete.FullName}", completeResult.Failures[0]);
                 }
                 finally
                 {

@@ -218,9 +218,9 @@ namespace CydeRex.Store
               finally
               {
                 // If the AppDb constructor threw before assignment, this disposes the instance
-                // from the previous batch, or on the first batch throws on a null reference.
-                _appDb.Dispose();
-                _appDbNoTrack.Dispose();
+                // from the previous batch again, or on the first batch nothing.
+                if (_appDb != null) _appDb.Dispose();
+                if (_appDbNoTrack != null) _appDbNoTrack.Dispose();
               }
 
               //try again
@@ -433,6 +433,16 @@ namespace CydeRex.Store
             "AutoApply", //source
             null,    //IProgressReporter
             ca.Assembly.GetName().Name);  //called Application
+
+          // A batch that could not be queued is not stamped as sent, so the next check tries it again.
+          if (!sr.Successful)
+          {
+            pmmsg = new PosMonitorMessage(string.Format("Auto-apply of batch {0:n0} failed: {1}", batchId, sr.MessagesToString()), Color.White, Color.Red);
+            pmmsg.IsError = true;
+            _posQueueService.LogToMonitor(pmmsg);
+            _log.Error(pmmsg.Text);
+            continue;
+          }
 
           pmmsg = new PosMonitorMessage(string.Format("Auto-applied batch {0:n0}: {1}.  Direction: {2}", batchId, description, direction), Color.White, Color.Blue);
           pmmsg.SignalRefresh = false;
@@ -810,15 +820,15 @@ namespace CydeRex.Store
           {
             _log.Error(ex.Message, ex);
             // Only deadlock (1205) and timeout (-2) are retried here; any other SQL error is
-            // rethrown at once. The loop also stops early and rethrows once the five-minute
-            // deadline above has passed, even with retries left.
+            // rethrown at once. The last retry's error is rethrown too, and the loop stops early
+            // and rethrows once the five-minute deadline above has passed, even with retries left.
             if ((ex.Number != 1205) &&
                 (ex.Number != -2))
               throw;
             retryCount--;
             retryCountActual++;
 
-            if (DateTime.Now > timeout)
+            if (DateTime.Now > timeout || retryCount == 0)
               throw;
 
             _log.Debug("retry in 30 seconds...");
@@ -1264,14 +1274,16 @@ namespace CydeRex.Store
         ps = null;
         pp = null;
 
-        // p can still be null here if the lookup above threw, and then this cleanup throws a
-        // NullReferenceException of its own.
-        p.Register4680.Clear();
-        p.Register4680.Dispose();
-        p.ProductPrice.Clear();
-        p.ProductPrice.Dispose();
-        p.ProductStore.Clear();
-        p.ProductStore.Dispose();
+        // p is still null here if the lookup above threw; there is nothing of it to clear then.
+        if (p != null)
+        {
+          p.Register4680.Clear();
+          p.Register4680.Dispose();
+          p.ProductPrice.Clear();
+          p.ProductPrice.Dispose();
+          p.ProductStore.Clear();
+          p.ProductStore.Dispose();
+        }
         p = null;
       }
     }

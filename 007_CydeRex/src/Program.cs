@@ -42,9 +42,8 @@ namespace CydeRex
 					}
 
 					// A missing KeepSuppliers key throws here and is handled by the catch in Main;
-					// blanks between commas are discarded, but spaces around codes are kept and
-					// then will not match.
-					_supplierIds = ConfigurationManager.AppSettings["KeepSuppliers"].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+					// blanks between and around the codes are discarded.
+					_supplierIds = ConfigurationManager.AppSettings["KeepSuppliers"].Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries).ToList();
 					if (_supplierIds.Count == 0)
 					{
 						_log.Error($"No supplier ids configured in 'KeepSuppliers' config file entry");
@@ -154,6 +153,7 @@ namespace CydeRex
 		private static void ProcessFile(FileSystemInfo f)
 		{
 			string zipFile = null;
+			List<string> zipFiles = new List<string>();
 			_log.Debug($"Processing {f.FullName}:");
 
 			// read all files from zip file
@@ -164,8 +164,8 @@ namespace CydeRex
 					int fileKeptRecords = 0;
 					int fileDroppedRecords = 0;
 					string prodcat = null;
-					// Each entry is written under FilteredDir by its own name; this path also
-					// decides the zip created below, so only the last entry's file is zipped.
+					// Each entry is written under FilteredDir by its own name; every entry's file
+					// that keeps records goes into the zip created below.
 					zipFile = GetFilteredEntryPath(ze.FileName);
 					using (StreamWriter to = File.CreateText(zipFile))
 					{
@@ -245,6 +245,7 @@ namespace CydeRex
 										// decide what to do with this
 										switch (section.Trim())
 										{
+											case "":
 											case "ADDRPLCATCLS":
 											case "ADDRPLMDSECL":
 											case "ADDRPLPRODNT":
@@ -345,12 +346,14 @@ namespace CydeRex
 						_log.Warn($"deleting {zipFile} because all records were skipped");
 						File.Delete(zipFile);
 					}
+					else
+						zipFiles.Add(zipFile);
 
 				}
 			}
 
 			// if we wrote any data, write to to new zip file
-			if (File.Exists(zipFile))
+			if (zipFiles.Count > 0)
 			{
 				// save the zip archive to _filteredDir
 				string destFile = Path.Combine(_filteredDir, Path.GetFileNameWithoutExtension(f.Name) + ".zip");
@@ -366,12 +369,14 @@ namespace CydeRex
 					// -1 turns off DotNetZip's parallel deflate for this archive.
 					zip.ParallelDeflateThreshold = -1;
 					// An empty directory path stores the file at the archive root.
-					zip.AddFile(zipFile, "");
+					foreach (string file in zipFiles)
+						zip.AddFile(file, "");
 					zip.Save();
 				}
 
-				// delete the file
-				File.Delete(zipFile);
+				// delete the files
+				foreach (string file in zipFiles)
+					File.Delete(file);
 			}
 
 			// move the original file to _orignalDir

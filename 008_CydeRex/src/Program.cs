@@ -96,7 +96,7 @@ namespace CydeRex
                     // polling interval is normal and still falls through to polling the queue; any
                     // other socket error ends the run.
                     if (se.ErrorCode == 10060)
-                        _log.Debug(string.Format(". {0}min, {1}secs", t.Minutes, t.Seconds));
+                        _log.Debug(string.Format(". {0}min, {1}secs", (int)t.TotalMinutes, t.Seconds));
                     else
                         throw;
                 }
@@ -115,8 +115,8 @@ namespace CydeRex
                     _log.Info(string.Format("signaling shutdown after {0} minutes", Settings.Store.ReportProc_MaxRunMinutes));
                     running = false;  // end while loop
                 }
-                else if (elapsedTime.Minutes >= 5)
-                    _log.Debug(string.Format(". {0}min, {1}secs", elapsedTime.Minutes, elapsedTime.Seconds));
+                else if (elapsedTime.TotalMinutes >= 5)
+                    _log.Debug(string.Format(". {0}min, {1}secs", (int)elapsedTime.TotalMinutes, elapsedTime.Seconds));
             }
         }
 
@@ -160,10 +160,15 @@ namespace CydeRex
                             switch (printJob.report_type)
                             {
                                 case "ReceivingReport":
-                                    // args must hold an integer receive header id; a non-numeric
-                                    // value throws, which fails the whole pass and counts as one
-                                    // of the retry attempts.
-                                    var receivingHeaderId = int.Parse(printJob.args);
+                                    // args must hold an integer receive header id; a job whose
+                                    // args are not one is logged and marked done like a job with
+                                    // no receiving data.
+                                    int receivingHeaderId;
+                                    if (!int.TryParse(printJob.args, out receivingHeaderId))
+                                    {
+                                        _log.Warn(string.Format("Printing Failed. '{0}' is not a ReceiveId, on Printer: {1}", printJob.args, printJob.printer_name));
+                                        break;
+                                    }
 
                                     var ds = appDb.ReceiveHeader.GetReceivingReportDataset(receivingHeaderId, Settings.Shared.StoreNumber);
 

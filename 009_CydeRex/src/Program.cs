@@ -187,8 +187,8 @@ namespace CydeRex
             cn.Execute(proc, null, null, 900, CommandType.StoredProcedure);
 
             sw.Stop();
-            // Milliseconds are printed raw after the dot, so 5 s 42 ms logs as "5.42s".
-            _log.Info("     > {0}h {1}m {2}.{3:0}s", sw.Elapsed.Hours, sw.Elapsed.Minutes, sw.Elapsed.Seconds, sw.Elapsed.Milliseconds);
+            // Milliseconds are padded to three digits after the dot, so 5 s 42 ms logs as "5.042s".
+            _log.Info("     > {0}h {1}m {2}.{3:000}s", sw.Elapsed.Hours, sw.Elapsed.Minutes, sw.Elapsed.Seconds, sw.Elapsed.Milliseconds);
         }
         /* ------------------------------------------------------------------------------------------ */
         static bool ImportRawData(string dwPath, List<LoadDataSource> sources)
@@ -217,7 +217,7 @@ namespace CydeRex
                     // The target is written as catalog..table, taken from the Dw connection
                     // string. DestTable is also the base name of the .dat file written by
                     // ExportRawData.
-                    string Arguments = string.Format(@"{0}..{1} IN {2}.dat -t {3} -c -S {4} -U {5} -P {6} ", sb.InitialCatalog
+                    string Arguments = string.Format(@"{0}..{1} IN ""{2}.dat"" -t {3} -c -S {4} -U {5} -P {6} ", sb.InitialCatalog
                         , lds.DestTable
                         , Path.Combine(dwPath, lds.DestTable)
                         , DELIM
@@ -248,9 +248,10 @@ namespace CydeRex
                     bcp.WaitForExit();
 
                     sw.Stop();
-                    _log.Info("     > {0}h {1}m {2}.{3:0}s", sw.Elapsed.Hours, sw.Elapsed.Minutes, sw.Elapsed.Seconds, sw.Elapsed.Milliseconds);
+                    _log.Info("     > {0}h {1}m {2}.{3:000}s", sw.Elapsed.Hours, sw.Elapsed.Minutes, sw.Elapsed.Seconds, sw.Elapsed.Milliseconds);
 
                     int exitCode = bcp.ExitCode;
+                    bcp.Dispose();
 
                     // Any nonzero bcp exit code throws. Main's catch then hands the exception to
                     // ConsoleApp, and the later files, the zip and the procedures are never
@@ -297,7 +298,7 @@ namespace CydeRex
 
                 // The query is wrapped in double quotes for the command line, so a source query
                 // must not itself contain a double quote.
-                string Arguments = string.Format(@"""{0}"" QUERYOUT {1}.dat -t {2} -c -S {3} -U {4} -P {5} ", sqlsrc
+                string Arguments = string.Format(@"""{0}"" QUERYOUT ""{1}.dat"" -t {2} -c -S {3} -U {4} -P {5} ", sqlsrc
                                                                                                               , Path.Combine(dwPath, lds.DestTable)
                                                                                                               , DELIM
                                                                                                               , sb.DataSource
@@ -325,9 +326,10 @@ namespace CydeRex
                 bcp.WaitForExit();
 
                 sw.Stop();
-                _log.Info("     > {0}h {1}m {2}.{3:00}s", sw.Elapsed.Hours, sw.Elapsed.Minutes, sw.Elapsed.Seconds, sw.Elapsed.Milliseconds);
+                _log.Info("     > {0}h {1}m {2}.{3:000}s", sw.Elapsed.Hours, sw.Elapsed.Minutes, sw.Elapsed.Seconds, sw.Elapsed.Milliseconds);
 
                 int exitCode = bcp.ExitCode;
+                bcp.Dispose();
 
                 if (exitCode != 0)
                 {

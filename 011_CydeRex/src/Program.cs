@@ -21,6 +21,7 @@ namespace CydeRex
 
         private static SqlConnectionStringBuilder _appDb = null;
         private static SqlConnectionStringBuilder _dwDb = null;
+        private static bool _uploadFailed = false;
 
         static int Main(string[] args)
         {
@@ -112,7 +113,7 @@ namespace CydeRex
                 Export(storeIds, conn);
             }
 
-            return 0;
+            return _uploadFailed ? -1 : 0;
         }
 
         private static void Export(List<int> storeIds, SqlConnection cn)
@@ -357,7 +358,13 @@ where
                     file.Write(string.Format("{0}|", dict.ElementAt(i++).Value));
 
                     // MajorDepartmentName
-                    file.Write(string.Format("{0:f2}", dict.ElementAt(i++).Value));
+                    file.Write(string.Format("{0:f2}|", dict.ElementAt(i++).Value));
+
+                    // Wic
+                    file.Write(string.Format("{0:f0}|", dict.ElementAt(i++).Value));
+
+                    // WicCvv
+                    file.Write(string.Format("{0:f0}", dict.ElementAt(i++).Value));
 
                     file.WriteLine("");
                     lineCount++;
@@ -603,7 +610,7 @@ order by
                 HostName = ConfigurationManager.AppSettings["FtpHost"],
                 UserName = ConfigurationManager.AppSettings["FtpUser"],
                 Password = ConfigurationManager.AppSettings["FtpPass"],
-                GiveUpSecurityAndAcceptAnySshHostKey = true
+                SshHostKeyFingerprint = ConfigurationManager.AppSettings["SshHostKeyFingerprint"]
             };
 
             using (var session = new WinSCP.Session())
@@ -622,6 +629,7 @@ order by
                 else
                 {
                     _log.Error("error uploading {0}", priceFilePath);
+                    _uploadFailed = true;
                     for (int i = 0; i < result.Failures.Count; i++)
                         _log.Error("{0}", result.Failures[i].Message);
                 }
@@ -637,6 +645,7 @@ order by
                 else
                 {
                     _log.Error("error uploading {0}", adFilePath);
+                    _uploadFailed = true;
                     for (int i = 0; i < result.Failures.Count; i++)
                         _log.Error("{0}", result.Failures[i].Message);
                 }

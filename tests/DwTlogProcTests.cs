@@ -79,6 +79,22 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void TheSalesDayIsTheNamesAcrossNewYearAndForAnAfternoonClose()
+        {
+            DwLoadedToday();
+            string newYear = Path.Combine(_tlogs, "0001365A.TLG");
+            File.WriteAllText(newYear, "00:1:1:2512310915:7:0;01:1111:199:1000:10:0;\r\n");
+            File.SetLastWriteTime(newYear, new DateTime(2026, 1, 1, 21, 0, 0));
+            string early = Log(2, "00:3:1:{d}1000:4:0;01:1111:500:2500:10:0;\r\n");
+            File.SetLastWriteTime(Path.Combine(_tlogs, early), Day.AddHours(18));
+
+            string output;
+            Assert.Equal(0, Env.RunProgram(Program, "", _programData, out output));
+            Assert.Equal(20251231, Dw<int>("select tlog_date_key from tlog_history where store_key = 1"));
+            Assert.Equal(int.Parse(Day.ToString("yyyyMMdd")), Dw<int>("select tlog_date_key from tlog_history where store_key = 2"));
+        }
+
+        [Fact]
         public void WithoutTodaysDwLoadNothingIsProcessed()
         {
             string log = Log(1, "00:1:1:{d}0915:7:0;01:1111:199:1000:10:0;\r\n");

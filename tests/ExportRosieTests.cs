@@ -48,6 +48,17 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void AFailedBcpStopsTheRunBeforeTheUpload()
+        {
+            Env.Psql("CydeRex", "drop function Rosie_Price");
+            string output;
+            Assert.Equal(-1, (int)(sbyte)Env.RunProgram(Program, "", _programData, out output, "AWS_ENDPOINT_URL_S3", "http://127.0.0.1:4568"));
+            Assert.Contains("BCP failed", output);
+            Assert.False(Directory.Exists(Path.Combine(Root, "archive")));
+            Assert.Empty(Directory.GetFiles(Path.Combine(Root, "export"), "*_Price_*"));
+        }
+
+        [Fact]
         public void LaneInstallRefuses()
         {
             Env.SetSetting("Licensing", "StoreType", "Lane");

@@ -99,6 +99,7 @@ namespace Enterprise.Tests
                 Type(f, "123456");
                 Ui.Enter(f, "casesTextbox", "60", "casesTextbox_KeyPress");
                 Ui.Enter(f, "casesTextbox", "12", "casesTextbox_KeyPress");
+                Assert.Contains("12cs, 1l, $432.00", Text(f, "messageLabel"));
             }));
             Assert.Equal("ONFILE:12", Line("123456"));
         }
@@ -227,7 +228,8 @@ namespace Enterprise.Tests
                 insert into ProductBatchStore values (7, 1);
                 insert into AllowanceBatchHeader values (1, 5, current_date - 1, current_date + 3, 'Promo deal');
                 insert into AllowanceBatchDetail values (1, '0001234567890', 0.50);
-                update ProductStore set PosValid = 1 where Upc = '0001234567891';");
+                update ProductStore set PosValid = 1 where Upc = '0001234567891';
+                insert into SupplierProduct (SupplierId, SupplierSku, Upc, PackSize, CaseCost) values (5, '345678', '0009999999999', 6, 12);");
             Env.Psql("CydeRexDw", @"insert into product_dim (product_key, upc) values (1, '0001234567890');
                 insert into daily_sales_fact (trans_date_key, product_key, store_key, tlog_file_key, sales_quantity, sales_dollar_amount, cost_dollar_amount, assumed_cost_flag)
                 values (to_char(current_date, 'YYYYMMDD')::int, 1, 1, 1, 3, 14.97, 9, 0), (to_char(current_date - 7, 'YYYYMMDD')::int, 1, 1, 1, 2, 11.98, 6, 0);");
@@ -253,6 +255,9 @@ namespace Enterprise.Tests
                 Ui.Call(f, "btnBatches_Click");
                 Type(f, "234567");
                 Assert.Equal("", Text(f, "lblDeal"));
+                Type(f, "345678");
+                Ui.Call(f, "salesButton_Click");
+                Ui.Call(f, "dealsButton_Click");
             }));
         }
     }

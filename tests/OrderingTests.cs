@@ -139,7 +139,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void UncheckingClosedOpensTheFieldsButASentOrderIsNotSaved()
+        public void UncheckingClosedOpensTheFieldsButASentOrAMissingOrderIsNotSaved()
         {
             Ui.Run(() =>
             {
@@ -153,6 +153,12 @@ namespace Enterprise.Tests
                     Ui.Get<TextBox>(header, "poNumberTextbox").Text = "CHANGED";
                     Ui.Call(header, "saveButton_Click");
                     Assert.Equal("Order was sent.  Conf #:2612010900-3 ", Ui.Get<Label>(header, "statusLabel").Text);
+                }
+                using (var missing = new OrderHeaderForm(99))
+                {
+                    missing.Show();
+                    Ui.Call(missing, "saveButton_Click");
+                    Assert.Equal("Order 99 not found.", Ui.Get<Label>(missing, "statusLabel").Text);
                 }
             });
             Assert.Equal("SENT-1", App<string>("select PoNmbr from OrdHeader where OrdId = 3"));

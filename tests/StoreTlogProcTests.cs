@@ -81,6 +81,7 @@ namespace Enterprise.Tests
             Assert.Equal("G", row.record_type);
             Assert.Equal("Food", row.record_key);
             Assert.Equal(0m, (decimal)row.sales_dollar_amount);
+            Assert.True(File.Exists(file));
         }
 
         [Fact]

@@ -150,8 +150,10 @@ namespace CydeRex.Store
 						_log.Warn(tlog.WarningMessages[i]);
 				}
 
-				// done processing, so delete the old telog
-				File.Delete(currTlog.FullName);
+				// done processing, so delete the copied telog; a file named with -f is the
+				// operator's and stays
+				if (!ca.CommandLineParser.Params.ContainsKey("f"))
+					File.Delete(currTlog.FullName);
 
 				// delete debug copy
 				CleanupDebugCopy(debugCopy);

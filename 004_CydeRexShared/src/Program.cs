@@ -246,26 +246,31 @@ namespace CydeRex.Shared
                         // copy from the register creates the file itself.
                         if (File.Exists(tempFile)) File.Delete(tempFile);
 
-                        _log.Info($"RCO copy {tlogFilespec} to {tempFile}");
-                        mgr.CopyPosFileToIsp(tlogFilespec, tempFile);
+                        try
+                        {
+                            _log.Info($"RCO copy {tlogFilespec} to {tempFile}");
+                            mgr.CopyPosFileToIsp(tlogFilespec, tempFile);
 
-                        string target = Path.Combine(_tlogProcessFolder, tlogInfo.Name);
-                        _log.Info($"file copy {tempFile} to {target}");
-                        // Overwrite is false, so this throws if the target already exists; the
-                        // staging check above skips those names.
-                        File.Copy(tempFile, target, false);
+                            string target = Path.Combine(_tlogProcessFolder, tlogInfo.Name);
+                            _log.Info($"file copy {tempFile} to {target}");
+                            // Overwrite is false, so this throws if the target already exists; the
+                            // staging check above skips those names.
+                            File.Copy(tempFile, target, false);
 
-                        //set file times equal to remote file
-                        FileInfo dest = new FileInfo(target);
-                        // All three times are set to the register's write time, so the purge's
-                        // LastAccessTime test ages a staged file from when the register wrote it,
-                        // not from when it was copied.
-                        dest.CreationTime = tlogInfo.LastWriteTime;
-                        dest.LastAccessTime = tlogInfo.LastWriteTime;
-                        dest.LastWriteTime = tlogInfo.LastWriteTime;
-
-                        _log.Trace($"clean up TEMP file [{tempFile}]");
-                        File.Delete(tempFile);
+                            //set file times equal to remote file
+                            FileInfo dest = new FileInfo(target);
+                            // All three times are set to the register's write time, so the purge's
+                            // LastAccessTime test ages a staged file from when the register wrote it,
+                            // not from when it was copied.
+                            dest.CreationTime = tlogInfo.LastWriteTime;
+                            dest.LastAccessTime = tlogInfo.LastWriteTime;
+                            dest.LastWriteTime = tlogInfo.LastWriteTime;
+                        }
+                        finally
+                        {
+                            _log.Trace($"clean up TEMP file [{tempFile}]");
+                            File.Delete(tempFile);
+                        }
                     }
                 }
             }
@@ -330,7 +335,8 @@ namespace CydeRex.Shared
                     }
 
                     string tempFile = Path.GetTempFileName();
-
+                    try
+                    {
                         if (File.Exists(tempFile)) File.Delete(tempFile);
 
                         _log.Debug($"downloading {file.Name}");
@@ -351,9 +357,11 @@ namespace CydeRex.Shared
                         dest.LastWriteTime = file.LastModified;
 
                         _log.Info($"{dest.Length:n0} bytes transferred, copied to {target}");
-
+                    }
+                    finally
+                    {
                         File.Delete(tempFile);
-
+                    }
                 }
             }
         }

@@ -219,6 +219,13 @@ namespace CydeRex
             // bcp could block on a full pipe and WaitForExit would never return.
             var output = p.StandardOutput.ReadToEnd();
             p.WaitForExit();
+            // A failed bcp leaves no file, or part of one, which is removed so it is never
+            // uploaded; the run stops.
+            if (p.ExitCode != 0)
+            {
+               File.Delete(outfile);
+               throw new Exception(string.Format("BCP failed: {0}", output));
+            }
          }
       }
 
@@ -236,6 +243,11 @@ namespace CydeRex
             var started = p.Start();
             var output = p.StandardOutput.ReadToEnd();
             p.WaitForExit();
+            if (p.ExitCode != 0)
+            {
+               File.Delete(outfile);
+               throw new Exception(string.Format("BCP failed: {0}", output));
+            }
          }
       }
 
@@ -253,6 +265,11 @@ namespace CydeRex
             var started = p.Start();
             var output = p.StandardOutput.ReadToEnd();
             p.WaitForExit();
+            if (p.ExitCode != 0)
+            {
+               File.Delete(outfile);
+               throw new Exception(string.Format("BCP failed: {0}", output));
+            }
          }
       }
 

@@ -166,7 +166,7 @@ namespace CydeRex.Shared
 			DateTime endTime = DateTime.Now;
 
 			TimeSpan totalTime = endTime.Subtract(startTime);
-			string allDoneMsg = string.Format("\r\nAll Done.  {0} files processed in {1:n2}:{2:n2}:{3:n2}",
+			string allDoneMsg = string.Format("\r\nAll Done.  {0} files processed in {1:00}:{2:00}:{3:00}",
 										   filesProcessed, totalTime.Hours, totalTime.Minutes, totalTime.Seconds);
 			_emailBody.Add(allDoneMsg);
 			_log.Info(allDoneMsg);
@@ -368,17 +368,22 @@ ALTER TABLE [dbo].[daily_sales_fact_{{year}}] CHECK CONSTRAINT [CK_daily_sales_f
 				// 44, and January 1 plus 44 days is February 14 before the store offset is
 				// applied.
 				julianDate--;  //because of how DateTime.DayOfYear works
-				string fileYear = fi.LastWriteTime.Year.ToString("0000");
+				// The year comes from the file's last write time, less one when the day in the name
+				// is later in the year than that write: a file written in early January for a
+				// late-December day belongs to the year before.
+				int year = fi.LastWriteTime.Year;
+				if (julianDate >= fi.LastWriteTime.DayOfYear)
+					year--;
+				string fileYear = year.ToString("0000");
 				DateTime first = DateTime.Parse("1/1/" + fileYear);
 				// TlogSalesDateOffset shifts the date by the store's close pattern: +1 for
-				// past-midnight stores, 0 for before-midnight, -1 for before-noon. The year comes
-				// from the file's last write time, so a file written in early January for a
-				// late-December day lands in the new year.
+				// past-midnight stores, 0 for before-midnight, -1 for before-noon.
 				DateTime salesDate = first.AddDays(julianDate + store.TlogSalesDateOffset);
 
-				// Only before-midnight stores step back a day on an out-of-window timestamp. A
-				// close written after midnight would otherwise be dated the following day.
-				if (store.TlogSalesDateOffset == 0 && warning != string.Empty)
+				// Only before-midnight stores step back a day on an out-of-window timestamp, and
+				// only for a close written in the morning, after midnight, which would otherwise be
+				// dated the following day. An early close in the afternoon keeps its day.
+				if (store.TlogSalesDateOffset == 0 && warning != string.Empty && fi.LastWriteTime.Hour < 12)
 					salesDate = salesDate.AddDays(-1);
 
 				if (warning != string.Empty)

@@ -309,7 +309,10 @@ namespace Ordering
                             }
                         }
                         ClearItem(true);
-                        UpdateMessageLabel("Scan an item to order.");
+                        // A change the server accepted keeps its totals and warning in the header
+                        // text.
+                        if (!response.Status.Successful)
+                            UpdateMessageLabel("Scan an item to order.");
                         Utils.FocusTextbox(upcTextbox);
                     }
                 }
@@ -1037,6 +1040,7 @@ namespace Ordering
             Pen pen = new Pen(Color.Black);
             Rectangle r = new Rectangle(0, 0, pnlMoreButtons.Size.Width - 1, pnlMoreButtons.Size.Height - 1);
             e.Graphics.DrawRectangle(pen, r);
+            pen.Dispose();
         }
 
         /// <summary>
@@ -1264,7 +1268,8 @@ namespace Ordering
                 lblNextCostChange.Visible = false;
                 lblNextCostChange.Text = "";
                 // With no item UPC, only order-line data is shown. The UPC label text comes from
-                // the row but its Tag stays null.
+                // the row but its Tag is blank, as ClearItem leaves it, so the item buttons do
+                // nothing.
                 if (response.Item.Upc == null)
                 {
                     skuCaptionLabel.Visible = true;
@@ -1272,7 +1277,7 @@ namespace Ordering
                     skuLabel.Tag = response.Row.OrderCd;
                     _priorSku = response.Row.OrderCd;
                     upcLabel.Text = CydeRex.Lib.Utils.FormatUpc(response.Row.Upc);
-                    upcLabel.Tag = response.Item.Upc;
+                    upcLabel.Tag = "";
                     _priorUpc = response.Item.Upc;
                     itemDescriptionLabel.Text = string.Format("{0} {1}", response.Row.BrandName, response.Row.BrandItemDescription);
                     packCaptionLabel.Visible = true;

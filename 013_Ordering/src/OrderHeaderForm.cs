@@ -61,6 +61,8 @@ namespace Ordering
         /// </summary>
         protected override void Dispose(bool disposing)
         {
+            if (disposing && components != null)
+                components.Dispose();
             base.Dispose(disposing);
         }
 #region Windows Form Designer generated code
@@ -409,6 +411,14 @@ namespace Ordering
                 request.OrdId = _orderId;
                 var _orderHeader = WebRefHelper.OrderService.GetOrdHeader(request);
 
+                // A header that can't be read, now or when the form loaded, is not written: the
+                // screen holds none of its values.
+                if (!_orderHeader.Status.Successful || _ordHeader == null)
+                {
+                    this.SetStatus(_orderHeader.Status.Message, Color.Red, Color.White);
+                    return;
+                }
+
                 // The server's current status is fetched before writing. An order already sent is
                 // never overwritten from here; only its confirmation number is shown.
                 if (_orderHeader.Header.OrderStatus == OrderStatus.Sent)
@@ -530,8 +540,9 @@ namespace Ordering
                     return;
                 }
                 // Pending header edits are saved first, so the detail screen works from the same
-                // header that is stored.
+                // header that is stored; a save that fails keeps this screen.
                 if (this.IsDirty) { this.SaveOrder(); }
+                if (this.IsDirty) return;
                 this.ClearStatus();
                 orderDetailForm = new OrderDetailForm2(_ordHeader);
             }

@@ -397,6 +397,7 @@ namespace Ordering
                 CreateOrderRequest req = new CreateOrderRequest();
                 req.OrderHeader = new OrderHeader();
                 req.OrderHeader.SupplierId = f1.SelectedSupplierId;
+                f1.Dispose();
                 // The order is created on the server before the header form opens, so cancelling
                 // that form still leaves a new order, which the refresh then lists.
                 CreateOrderResponse createRes = WebRefHelper.OrderService.CreateOrder(req);

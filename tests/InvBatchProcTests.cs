@@ -9,7 +9,7 @@ namespace Enterprise.Tests
     /// <summary>InvBatchProc (001): closed inventory batches from the store databases into the warehouse.</summary>
     public class InvBatchProcTests
     {
-        const string Program = "001_CydeRex/InvBatchProc.exe";
+        const string Program = "InvBatchProc/InvBatchProc.exe";
         readonly string _programData = Env.NewProgramData();
 
         public InvBatchProcTests()

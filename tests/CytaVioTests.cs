@@ -9,7 +9,7 @@ namespace Enterprise.Tests
     /// <summary>CytaVio (002): the export files, zipped and uploaded to the FTP stand-in.</summary>
     public class CytaVioTests
     {
-        const string Program = "002_CytaVio/CytaVio.exe";
+        const string Program = "CytaVio/CytaVio.exe";
         readonly string _programData = Env.NewProgramData();
         static readonly string Upload = Path.Combine(Env.Root, ".run", "ftp", "cytavio");
 

@@ -9,7 +9,7 @@ namespace Enterprise.Tests
     /// <summary>StoreTlogProc (003): today's sales summary from the controller's live transaction log.</summary>
     public class StoreTlogProcTests
     {
-        const string Program = "003_CydeRexStore/StoreTlogProc.exe";
+        const string Program = "StoreTlogProc/StoreTlogProc.exe";
         readonly string _programData = Env.NewProgramData();
         static readonly string Controller = Path.Combine(Env.Root, ".run", "ftp", "controller1");
 

@@ -8,7 +8,7 @@ namespace Enterprise.Tests
     /// <summary>GetTlogs (004): closed logs from the controllers (FTP stand-in) into the staging folder.</summary>
     public class GetTlogsTests
     {
-        const string Program = "004_CydeRexShared/GetTlogs.exe";
+        const string Program = "GetTlogs/GetTlogs.exe";
         readonly string _programData = Env.NewProgramData();
         readonly string _staging;
         static readonly DateTime Written = new DateTime(2026, 3, 4, 22, 15, 0);

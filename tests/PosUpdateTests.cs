@@ -11,7 +11,7 @@ namespace Enterprise.Tests
     /// <summary>PosUpdate (005): the POS queue priced and sent to the controller stand-in's item file.</summary>
     public class PosUpdateTests
     {
-        const string Program = "005_CydeRexStore/PosUpdate.exe";
+        const string Program = "PosUpdate/PosUpdate.exe";
         readonly string _programData = Env.NewProgramData();
         static readonly string ItemFile = Path.Combine(Env.Root, ".run", "ftp", "controller1", "ADX_IDT1", "EAMITEMR.DAT");
 

@@ -8,7 +8,7 @@ namespace Enterprise.Tests
     /// <summary>ExportRosie (006): per-store files by bcp, uploaded to the S3 stand-in and archived.</summary>
     public class ExportRosieTests
     {
-        const string Program = "006_CydeRex/ExportRosie.exe";
+        const string Program = "ExportRosie/ExportRosie.exe";
         const string Root = "/var/tmp/CydeRex/rosie";
         readonly string _programData = Env.NewProgramData();
 

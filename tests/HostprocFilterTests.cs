@@ -8,7 +8,7 @@ namespace Enterprise.Tests
     /// <summary>HostprocFilter (007): the host feed filtered by supplier, the original moved, the import run.</summary>
     public class HostprocFilterTests
     {
-        const string Program = "007_CydeRex/HostprocFilter.exe";
+        const string Program = "HostprocFilter/HostprocFilter.exe";
         const string Root = "/var/tmp/CydeRex/hostproc";
         readonly string _programData = Env.NewProgramData();
 

@@ -12,7 +12,7 @@ namespace Enterprise.Tests
     /// <summary>ReportProc (008): queued receiving reports printed (printer stand-in), woken by a datagram.</summary>
     public class ReportProcTests
     {
-        const string Program = "008_CydeRex/ReportProc.exe";
+        const string Program = "ReportProc/ReportProc.exe";
         const string Printers = "/var/tmp/CydeRex/printers";
         readonly string _programData = Env.NewProgramData();
 

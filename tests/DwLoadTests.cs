@@ -8,7 +8,7 @@ namespace Enterprise.Tests
     /// <summary>DwLoad (009): the app's product data into the warehouse through bcp.</summary>
     public class DwLoadTests
     {
-        const string Program = "009_CydeRex/DwLoad.exe";
+        const string Program = "DwLoad/DwLoad.exe";
         readonly string _programData = Env.NewProgramData();
         readonly string _loadPath;
 

@@ -10,7 +10,7 @@ namespace Enterprise.Tests
     /// <summary>DwTlogProc (010): closed logs into the warehouse, archived, one summary mail.</summary>
     public class DwTlogProcTests
     {
-        const string Program = "010_CydeRexShared/DwTlogProc.exe";
+        const string Program = "DwTlogProc/DwTlogProc.exe";
         readonly string _programData = Env.NewProgramData();
         readonly string _tlogs;
         static readonly string Mail = Path.Combine(Env.Root, ".run", "mail", "new");

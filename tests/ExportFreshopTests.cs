@@ -8,7 +8,7 @@ namespace Enterprise.Tests
     /// <summary>ExportFreshop (011): per-store price and ad files, archived and put to the SFTP stand-in.</summary>
     public class ExportFreshopTests
     {
-        const string Program = "011_CydeRex/ExportFreshop.exe";
+        const string Program = "ExportFreshop/ExportFreshop.exe";
         const string Upload = "/home/freshop";
         readonly string _programData = Env.NewProgramData();
 

@@ -10,7 +10,7 @@ namespace Enterprise.Tests
     /// <summary>ReclaimFlag (014) against the reclaim-flag stand-in and the app catalog.</summary>
     public class ReclaimFlagTests
     {
-        const string Program = "014_CydeRex/ReclaimFlag.exe";
+        const string Program = "ReclaimFlag/ReclaimFlag.exe";
         readonly string _programData = Env.NewProgramData();
         readonly string _changes = Path.Combine(Env.Root, ".run", "reclaimflags.json");
 

@@ -61,9 +61,9 @@ fi
 running smtp || start_bg smtp /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:2525 -c aiosmtpd.handlers.Mailbox "$RUN/mail"
 wait_port 2525
 # ElteNia (012): nginx on 127.0.0.1:8012 hands requests to fastcgi-mono-server4 (127.0.0.1:9012),
-# Mono's ASP.NET serving the site 012_CydeRex/web (built by dotnet build)
+# Mono's ASP.NET serving the site ElteNia/web (built by dotnet build)
 if ! running fastcgi; then
-  ProgramData="$ROOT/instance" start_bg fastcgi fastcgi-mono-server4 /applications=/:"$ROOT/012_CydeRex/web" /socket=tcp:127.0.0.1:9012 /printlog
+  ProgramData="$ROOT/instance" start_bg fastcgi fastcgi-mono-server4 /applications=/:"$ROOT/ElteNia/web" /socket=tcp:127.0.0.1:9012 /printlog
 fi
 # the ordering web services of Ordering (013): nginx on 127.0.0.1:8013, fastcgi-mono-server4
 # (127.0.0.1:9013) serving stubs/OrderingServer/web
@@ -80,7 +80,7 @@ http {
   client_body_temp_path $RUN/nginx; fastcgi_temp_path $RUN/nginx; proxy_temp_path $RUN/nginx; uwsgi_temp_path $RUN/nginx; scgi_temp_path $RUN/nginx;
   server {
     listen 127.0.0.1:8012;
-    root $ROOT/012_CydeRex/web;
+    root $ROOT/ElteNia/web;
     location / {
       include /etc/nginx/fastcgi_params;
       fastcgi_param PATH_INFO "";

@@ -68,7 +68,7 @@ namespace Enterprise.Tests
         {
             string output, programData = Env.NewProgramData(), bin = Path.Combine(programData, "Ordering");
             Directory.CreateDirectory(Path.Combine(bin, "Updates"));
-            foreach (var f in Directory.GetFiles(Path.Combine(Env.Root, "013_Ordering", "bin", "Debug", "net48"))) File.Copy(f, Path.Combine(bin, Path.GetFileName(f)));
+            foreach (var f in Directory.GetFiles(Path.Combine(Env.Root, "Ordering", "bin", "Debug", "net48"))) File.Copy(f, Path.Combine(bin, Path.GetFileName(f)));
             File.WriteAllText(Path.Combine(bin, "Updates", "Shared.config"), "<configuration><appSettings><add key=\"Server\" value=\"127.0.0.1:8013\" /><add key=\"Updated\" value=\"1\" /></appSettings></configuration>");
             int exit = Env.Run("mono", "\"" + Path.Combine(bin, "Ordering.exe") + "\"", out output,
                 "DISPLAY", ":99", "MONO_REGISTRY_PATH", Path.Combine(programData, "registry"));

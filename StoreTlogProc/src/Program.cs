@@ -127,7 +127,7 @@ namespace CydeRex.Store
 				tlog.IncludeMiscReturnInSales = appDb.ProductType.IncludeInSales("5");
 				tlog.IncludeStoreCouponInSales = appDb.ProductType.IncludeInSales("7");
 
-				_log.Info(string.Format("load", currTlog.FullName));
+				_log.Info("load");
 				tlog.Load();
 				_log.Info("parse");		
 				tlog.Parse();
@@ -135,7 +135,7 @@ namespace CydeRex.Store
 				_log.Info("process");
 				// Processing happens in memory only. Nothing is written until
 				// SaveSummariesToDatabase.
-				tlog.Process((List<string>)null);
+				tlog.Process(null);
 
 				
 				_log.Info("save");
@@ -290,7 +290,7 @@ namespace CydeRex.Store
 				// example, low 3 and high 1 give 3 + 1*256 = 259.
 				byte recLow = buffer[42];
 				byte recHigh = buffer[43];
-				int records = (int)(recLow + (recHigh * 256));
+				int records = recLow + (recHigh * 256);
 
 				for (int i = 1; i <= records; i++)
 				{
@@ -339,8 +339,7 @@ namespace CydeRex.Store
 
 			rfm.CopyPosFileToIsp(ispFilePath, localFile);
 
-			FileInfo fi = new FileInfo(localFile);
-			return fi;
+			return new FileInfo(localFile);
 		}
 
 		/// <summary>

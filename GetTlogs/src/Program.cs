@@ -114,7 +114,7 @@ namespace CydeRex.Shared
             {
                 _tlogProcessFolder = Settings.Shared.Dw_TlogPath;
                 if (_tlogProcessFolder == String.Empty) { throw new MissingSettingException("Settings.Shared.Dw_TlogPath"); }
-                _tlogArchiveFolder = Path.Combine(_tlogProcessFolder, "archive"); ;
+                _tlogArchiveFolder = Path.Combine(_tlogProcessFolder, "archive");
             }
 
             // The staging folder has to exist before it is listed, purged or copied into.
@@ -164,8 +164,8 @@ namespace CydeRex.Shared
                     {
                         // The failure is logged for this store only, and the loop moves on to the
                         // next store.
-                        Exception sitEx = new Exception(String.Format("Error getting tlogs from StoreId:{0:g0}; Address:{1}]", site.StoreNumber, site.IpAddress), ex);
-                        ExceptionHandler.Handle(sitEx, null);
+                        Exception siteEx = new Exception(String.Format("Error getting tlogs from StoreId:{0:g0}; Address:{1}]", site.StoreNumber, site.IpAddress), ex);
+                        ExceptionHandler.Handle(siteEx, null);
                     }
                 }
             }
@@ -229,7 +229,7 @@ namespace CydeRex.Shared
                             // file's write time.
                             string yearFolder = Path.Combine(_tlogArchiveFolder, tlogInfo.LastWriteTime.Year.ToString("0000"));
                             yearFolder = Path.Combine(yearFolder, $"{Settings.Shared.StoreNumber:0000}");
-                            string fileArchived = Path.Combine(yearFolder, String.Format("{0}", tlogInfo.Name) + "." + tlogInfo.LastWriteTime.Year.ToString("0000") + ".zip");
+                            string fileArchived = Path.Combine(yearFolder, tlogInfo.Name + "." + tlogInfo.LastWriteTime.Year.ToString("0000") + ".zip");
                             if (File.Exists(fileArchived))
                             {
                                 _log.Trace($"file already archived [{fileArchived}]");
@@ -309,7 +309,6 @@ namespace CydeRex.Shared
                         continue;
                     }
 
-                    int TodayDayOfYear = DateTime.Today.DayOfYear;
                     // Characters 4 to 6 of the name must be digits. A shorter or non-numeric name
                     // throws, which ends this store's pass at that file.
                     int fileDayOfYear = int.Parse(file.Name.Substring(4, 3)); //IIIIYYYNNNmm.TLG

@@ -64,7 +64,7 @@ namespace CydeRex.Store
 
     static DateTime _startedTime;
     static DateTime _lastAutoApplyCheck;
-    static DateTime _lastHeatbeat;
+    static DateTime _lastHeartbeat;
 
     static int DoWork(ConsoleApp ca)
     {
@@ -92,14 +92,14 @@ namespace CydeRex.Store
 
         while (keepWorking == true)
         {
-          TimeSpan heartBeat = DateTime.Now.Subtract(_lastHeatbeat);
+          TimeSpan heartBeat = DateTime.Now.Subtract(_lastHeartbeat);
           // The MinValue test makes the first heartbeat print right away. After that the dot is
           // written once an hour.
-          if ((_lastHeatbeat == DateTime.MinValue) ||
+          if ((_lastHeartbeat == DateTime.MinValue) ||
               (heartBeat.TotalHours >= 1)) //write out a dot to the logs every hour to show that the program is ok
           {
             _log.Debug(".");
-            _lastHeatbeat = DateTime.Now;
+            _lastHeartbeat = DateTime.Now;
           }
 
           PosMonitorMessage pmmsg = null;
@@ -110,8 +110,7 @@ namespace CydeRex.Store
           if (aaCheckTime.TotalMinutes > 1)
             ProcessAutoApplyBatches(ca);
 
-          int nextPhHeaderKey = 0;
-          nextPhHeaderKey = GetNextPosQueueHeaderId();
+          int nextPhHeaderKey = GetNextPosQueueHeaderId();
 
           if (nextPhHeaderKey == 0)
           {
@@ -142,7 +141,7 @@ namespace CydeRex.Store
                 _appDbNoTrack = new AppDb(_cnNoTrack, "PosUpdate", null, false, true);
 
                 ProcessPosBatch(nextPhHeaderKey);
-                nBatchesApplied++;;
+                nBatchesApplied++;
               }
               catch (RcoException ex)
               {
@@ -168,11 +167,11 @@ namespace CydeRex.Store
                   ServiceResult serviceResultForConnection = _posInterface.TestConnection();
                   if (serviceResultForConnection.Successful)
                   {
-                    TimeSpan toalTimeForTest = DateTime.Now.Subtract(aaCheckTimeForConnection);
+                    TimeSpan totalTimeForTest = DateTime.Now.Subtract(aaCheckTimeForConnection);
                     string autoMsg = string.Format("POS connection restored.  Was down for {0:00}:{1:00}:{2:00}",
-                      toalTimeForTest.Hours,
-                      toalTimeForTest.Minutes,
-                      toalTimeForTest.Seconds);
+                      totalTimeForTest.Hours,
+                      totalTimeForTest.Minutes,
+                      totalTimeForTest.Seconds);
 
                     pmmsg = new PosMonitorMessage(autoMsg, Color.White, Color.Green);
                     pmmsg.IsError = true;
@@ -916,7 +915,7 @@ namespace CydeRex.Store
               dealQty = 1;
             dealPrice = dp.DealPrice;
             multiPriceGroup = dp.MultiPriceGroup;
-            scanPrice = price / (decimal)dealQty;
+            scanPrice = price / dealQty;
 
           }
           else

@@ -141,8 +141,7 @@ namespace CydeRex
          // The stamp and store id fill the name, with the id padded to four digits: stamp S and
          // store 7 give "S_Item_0007.txt".
          var file = String.Format("{0}_{1}_{2:0000}.txt", prefix, name, storeId);
-         var file1 = Path.Combine(dir, file);
-         return file1;
+         return Path.Combine(dir, file);
       }
 
       private static ProcessStartInfo GetStartInfo()
@@ -214,7 +213,7 @@ namespace CydeRex
                   "{0} queryout {1} -S {2} -U {3} -P {4} -t \"|\" -c",
                   QuoteArg(String.Format("exec {0}..Rosie_Item {1:g0}", QuoteName(cb.InitialCatalog), sc.StoreId)),
                   QuoteArg(outfile), QuoteArg(cb.DataSource), QuoteArg(cb.UserID), QuoteArg(cb.Password));
-            var started = p.Start();
+            p.Start();
             // Standard output is redirected, so it is read to the end before waiting. Otherwise
             // bcp could block on a full pipe and WaitForExit would never return.
             var output = p.StandardOutput.ReadToEnd();
@@ -240,7 +239,7 @@ namespace CydeRex
                   "{0} queryout {1} -S {2} -U {3} -P {4} -t \"|\" -c",
                   QuoteArg(String.Format("exec {0}..Rosie_Mvmt {1:g0}", QuoteName(cb.InitialCatalog), sc.StoreId)),
                   QuoteArg(outfile), QuoteArg(cb.DataSource), QuoteArg(cb.UserID), QuoteArg(cb.Password));
-            var started = p.Start();
+            p.Start();
             var output = p.StandardOutput.ReadToEnd();
             p.WaitForExit();
             if (p.ExitCode != 0)
@@ -262,7 +261,7 @@ namespace CydeRex
                   "{0} queryout {1} -S {2} -U {3} -P {4} -t \"|\" -c",
                   QuoteArg(String.Format("exec {0}..Rosie_Price {1:g0}", QuoteName(cb.InitialCatalog), sc.StoreId)),
                   QuoteArg(outfile), QuoteArg(cb.DataSource), QuoteArg(cb.UserID), QuoteArg(cb.Password));
-            var started = p.Start();
+            p.Start();
             var output = p.StandardOutput.ReadToEnd();
             p.WaitForExit();
             if (p.ExitCode != 0)
@@ -305,9 +304,9 @@ namespace CydeRex
 
                   _log.Debug("\tupload {0} to '{1}' in bucket '{2}' ({3})", fi.FullName,
                      key, ConfigurationManager.AppSettings["AWSBucketName"], fi.Length.Bytes().Humanize("#.#"));
-                  var sw = DateTime.Now;
-                  var response = client.PutObject(request);
-                  var elapsed = DateTime.Now.Subtract(sw);
+                  var startTime = DateTime.Now;
+                  client.PutObject(request);
+                  var elapsed = DateTime.Now.Subtract(startTime);
                   _log.Debug("\tcomplete in {0}", elapsed.Humanize(4));
 
                   // A file is archived only after PutObject returns, so anything not uploaded

@@ -124,7 +124,7 @@ namespace CydeRex
 						using (Process p = new Process())
 						{
 							p.StartInfo = new ProcessStartInfo(hostprocExe);
-							bool started = p.Start();
+							p.Start();
 							// The import program runs once after all files, and this waits for it
 							// so the process exit follows it; its exit code is not checked.
 							p.WaitForExit();

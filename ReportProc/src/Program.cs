@@ -70,9 +70,7 @@ namespace CydeRex
 
                 listenSocket.Bind(endPoint);
 
-                var remoteEndPoint = new IPEndPoint(IPAddress.Any, Settings.Store.ReportProc_Port);
-
-                EndPoint receivedFrom = remoteEndPoint;
+                EndPoint receivedFrom = new IPEndPoint(IPAddress.Any, Settings.Store.ReportProc_Port);
 
                 try
                 {

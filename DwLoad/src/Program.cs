@@ -193,8 +193,8 @@ namespace CydeRex
         /* ------------------------------------------------------------------------------------------ */
         static bool ImportRawData(string dwPath, List<LoadDataSource> sources)
         {
-            string connsrt = CTS.Data.DataController.ConnectionProfile.Connections["Dw"].ConnectString;
-            SqlConnectionStringBuilder sb = new SqlConnectionStringBuilder() { PersistSecurityInfo = true, ConnectionString = connsrt };
+            string connectString = CTS.Data.DataController.ConnectionProfile.Connections["Dw"].ConnectString;
+            SqlConnectionStringBuilder sb = new SqlConnectionStringBuilder() { PersistSecurityInfo = true, ConnectionString = connectString };
 
             Stopwatch sw = new Stopwatch();
             // '¬' is the field terminator for both the export and the import bcp runs, so changing
@@ -212,7 +212,6 @@ namespace CydeRex
                     dwCn.Execute(string.Format("TRUNCATE TABLE {0}", lds.DestTable));
 
                     Process bcp = new Process();
-                    ProcessStartInfo si = new ProcessStartInfo(BCP_PROGRAM);
 
                     // The target is written as catalog..table, taken from the Dw connection
                     // string. DestTable is also the base name of the .dat file written by
@@ -243,7 +242,7 @@ namespace CydeRex
                         , CreateNoWindow = false
                     };
 
-                    bool result = bcp.Start();
+                    bcp.Start();
                     string output = bcp.StandardOutput.ReadToEnd();
                     bcp.WaitForExit();
 
@@ -271,16 +270,16 @@ namespace CydeRex
         /* ------------------------------------------------------------------------------------------ */
         static bool ExportRawData(string dwPath, List<LoadDataSource> sources)
         {
-            string cs = null;
+            string connectionName = null;
             // A ChainHQ install exports from the Hq connection; every other allowed type exports
             // from Store. ChainStore never reaches here because Main returns early.
             if (Settings.Licensing.StoreType == StoreType.ChainHQ)
-                cs = "Hq";
+                connectionName = "Hq";
             else
-                cs = "Store";
+                connectionName = "Store";
 
-            string connsrt = CTS.Data.DataController.ConnectionProfile.Connections[cs].ConnectString;
-            SqlConnectionStringBuilder sb = new SqlConnectionStringBuilder() { PersistSecurityInfo = true, ConnectionString = connsrt };
+            string connectString = CTS.Data.DataController.ConnectionProfile.Connections[connectionName].ConnectString;
+            SqlConnectionStringBuilder sb = new SqlConnectionStringBuilder() { PersistSecurityInfo = true, ConnectionString = connectString };
 
             Stopwatch sw = new Stopwatch();
             // This must stay the same character as the import delimiter. The -c flag writes
@@ -294,7 +293,6 @@ namespace CydeRex
                 // query names its tables as catalog..table on the server bcp connects to.
                 string sqlsrc = lds.Sql.Replace("%db%", sb.InitialCatalog);
                 Process bcp = new Process();
-                ProcessStartInfo si = new ProcessStartInfo(BCP_PROGRAM);
 
                 // The query is wrapped in double quotes for the command line, so a source query
                 // must not itself contain a double quote.
@@ -319,7 +317,7 @@ namespace CydeRex
                     , CreateNoWindow = false
                 };
 
-                bool result = bcp.Start();
+                bcp.Start();
                 // Standard output is read to the end before WaitForExit. Waiting first could block
                 // once bcp fills the redirected pipe.
                 string output = bcp.StandardOutput.ReadToEnd();

@@ -135,9 +135,8 @@ namespace CydeRex.Shared
 			_emailBody.Add("");
 
 			int filesProcessed = 0;
-			foreach (string f in files)
+			foreach (string file in files)
 			{
-				string file = f;
 				bool fileProcessed = ProcessTlog(file, ca);
 
 				if (!fileProcessed)
@@ -182,22 +181,22 @@ namespace CydeRex.Shared
 			{
 				cn.Open();
 
-				bool yearTableExists = false;
+				bool yearTableMissing = false;
 				try
 				{
 					// A missing table makes the count query throw, so catching SqlException is
 					// what signals that the year table has to be created. Any other SQL failure is
 					// read the same way.
-					int x = cn.Execute(string.Format("select count(*) from daily_sales_fact_{0:g0}", year));
+					cn.Execute(string.Format("select count(*) from daily_sales_fact_{0:g0}", year));
 				}
-				catch (SqlException ex)
+				catch (SqlException)
 				{
-					yearTableExists = true;
+					yearTableMissing = true;
 				}
 
 				// The flag is true when the count query failed, which means the year table is
 				// absent and must be created.
-				if (yearTableExists)
+				if (yearTableMissing)
 				{
 					_log.Info("create daily_sales_fact_{0:####}", year);
 
@@ -464,8 +463,7 @@ ALTER TABLE [dbo].[daily_sales_fact_{{year}}] CHECK CONSTRAINT [CK_daily_sales_f
 					}
 				}
 
-				Tlog t = null;
-				t = new Tlog(fi.FullName);
+				Tlog t = new Tlog(fi.FullName);
 
 				t.SubdeptDeptHashtable = _subdeptDept;
 				t.ItemSubdeptHashtable = _itemSubdept;
@@ -1198,9 +1196,7 @@ values (@tlogFileKey, @transDateKey, @transTimeKey, @departmentKey, @storeKey, @
 
 		private static void ZipToArchive(FileInfo fi)
 		{
-			string archiveFolder = string.Empty;
-
-			archiveFolder = _tlogArchiveFolder;
+			string archiveFolder = _tlogArchiveFolder;
 			// The archive folder is chosen by creation year, while history uses last write year,
 			// so the two can differ near year end.
 			archiveFolder = System.IO.Path.Combine(archiveFolder, fi.CreationTime.Year.ToString("0000"));
@@ -1356,8 +1352,8 @@ values (@tlogFileKey, @transDateKey, @transTimeKey, @departmentKey, @storeKey, @
 			{
 				cn.Open();
 
-				string getItemSubDepts = "select subdepartment_key, ISNULL(department_key_upc_code, '') from subdepartment_dim";
-				SqlCommand cmd = new SqlCommand(getItemSubDepts, cn);
+				string getSubdeptPlus = "select subdepartment_key, ISNULL(department_key_upc_code, '') from subdepartment_dim";
+				SqlCommand cmd = new SqlCommand(getSubdeptPlus, cn);
 
 				using (SqlDataReader reader = cmd.ExecuteReader(CommandBehavior.Default))
 				{
@@ -1383,8 +1379,8 @@ values (@tlogFileKey, @transDateKey, @transTimeKey, @departmentKey, @storeKey, @
 
 				// Departments with an empty major_grouping are excluded, so they have no group
 				// entry.
-				string getItemSubDepts = "select department_key, major_grouping from department_dim where major_grouping <> ''";
-				SqlCommand cmd = new SqlCommand(getItemSubDepts, cn);
+				string getGroupings = "select department_key, major_grouping from department_dim where major_grouping <> ''";
+				SqlCommand cmd = new SqlCommand(getGroupings, cn);
 
 				using (SqlDataReader reader = cmd.ExecuteReader(CommandBehavior.Default))
 				{

@@ -130,21 +130,21 @@ namespace CydeRex
             // determine filename suffix
             var timestamp = string.Format("{0:yyyy-MM-dd_HHmmss}", DateTime.Now);
 
-            int x = 0;
+            int count = 0;
 
             // export files
-            foreach (var i in storeIds)
+            foreach (var storeId in storeIds)
             {
-                x++;
-                _log.Debug("Processing store {0} ({1}/{2})", i, x, storeIds.Count);
+                count++;
+                _log.Debug("Processing store {0} ({1}/{2})", storeId, count, storeIds.Count);
 
                 // Freshop_Price_000801_2017-02-13_113314.txt
-                string pricePath = GetOutputFilePath(dir, "Freshop_Price", timestamp, i);
-                ExportPrice(i, pricePath, cn);
+                string pricePath = GetOutputFilePath(dir, "Freshop_Price", timestamp, storeId);
+                ExportPrice(storeId, pricePath, cn);
 
                 // Freshop_Ad_000801_2017-02-13_113314.txt
-                string adPath = GetOutputFilePath(dir, "Freshop_Ad", timestamp, i);
-                ExportAd(i, adPath, cn);
+                string adPath = GetOutputFilePath(dir, "Freshop_Ad", timestamp, storeId);
+                ExportAd(storeId, adPath, cn);
 
                 // copy files to archive dir (YYYY/MM-MMM/FILENAME)
                 CopyToArchive(pricePath);
@@ -539,9 +539,7 @@ order by
         private static string GetOutputFilePath(string dir, string name, string timestamp, int storeId)
         {
             var file = string.Format("{0}_{1:000000}_{2}.txt", name, storeId, timestamp);
-            string path = Path.Combine(dir, file);
-
-            return path;
+            return Path.Combine(dir, file);
         }
 
         private static string GetMovementDays()
@@ -579,12 +577,12 @@ order by
                 // use those for export
                 var values = ConfigurationManager.AppSettings["Stores"].Split(',');
 
-                foreach (var i in values)
+                foreach (var value in values)
                 {
-                    if (string.IsNullOrWhiteSpace(i))
+                    if (string.IsNullOrWhiteSpace(value))
                         continue;
 
-                    list.Add(Convert.ToInt32(i));
+                    list.Add(Convert.ToInt32(value));
                 }
             }
             else
@@ -592,8 +590,8 @@ order by
                 // otherwise get all store id's from the db
                 var stores = cn.Query<StoreConfigPoco>("SELECT * FROM StoreConfig WHERE SoftwareVersion<>'HQ' ORDER BY StoreId").ToList();
 
-                foreach (var i in stores)
-                    list.Add((int)i.StoreId);
+                foreach (var store in stores)
+                    list.Add(store.StoreId);
             }
 
             return list;

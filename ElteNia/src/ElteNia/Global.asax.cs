@@ -167,7 +167,7 @@ namespace ElteNia
                                 // Deserialization tolerates errors when creating objects instead
                                 // of failing the whole set.
                                 xd.IgnoreCreationErrors = true;
-                                object store = xd.Deserialize(set.prop_set_value);
+                                xd.Deserialize(set.prop_set_value);
                             }
                         }
                     }

@@ -93,8 +93,7 @@ namespace Ordering
             ClearItem(true);
 
             RefreshBatteryAndSignalStrength();
-            string message = null;
-            UpdateMessageLabel(_orderHeader.CaseCount, _orderHeader.LineCount, _orderHeader.TotalCost, message);
+            UpdateMessageLabel(_orderHeader.CaseCount, _orderHeader.LineCount, _orderHeader.TotalCost, null);
         }
 
         /// <summary>
